@@ -1,0 +1,12 @@
+namespace BridaVan.Quarivan.Listening.Enums
+{
+    /// <summary>
+    /// Result of a listening translation.
+    /// </summary>
+    public enum TranslationStatus
+    {
+        NotSet,
+        Passed,
+        Failed
+    }
+}

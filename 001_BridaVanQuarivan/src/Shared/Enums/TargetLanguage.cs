@@ -1,0 +1,14 @@
+namespace BridaVan.Quarivan.Shared.Enums
+{
+    /// <summary>
+    /// Language being taught.
+    /// </summary>
+    public enum TargetLanguage
+    {
+        Latin,
+        French,
+        English,
+        Italian
+    }
+
+}
