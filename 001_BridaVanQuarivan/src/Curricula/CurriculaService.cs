@@ -1,9 +1,7 @@
 using BridaVan.Quarivan.Curricula.Repositories;
-using BridaVan.Quarivan.ExtensionMethods;
 using BridaVan.Quarivan.FlashCards;
 using BridaVan.Quarivan.Shared.Enums;
 using BridaVan.Quarivan.Shared.Extensions;
-using BridaVan.Quarivan.Shared.Interfaces;
 using BridaVan.Quarivan.Shared.Models;
 using BridaVan.Quarivan.Shared.Repositories;
 using BridaVan.Quarivan.Speaking.Chapters;
@@ -57,7 +55,7 @@ namespace BridaVan.Quarivan.Curricula
         /// Must run before DownloadChapters, which compares against the _chapters and
         /// _downloadRecords loaded here.
         /// </summary>
-        public (List<Chapter>, List<DownloadRecord>) GetChapters(Course course)
+        public (List<Chapter> Chapters, List<DownloadRecord> DownloadRecords) GetChapters(Course course)
         {
             _chapters = _repository.GetChapters(course);
             _chapters = _chapters.OrderBy(x => x.Index).ToList();
@@ -71,7 +69,7 @@ namespace BridaVan.Quarivan.Curricula
         /// Fetches the live chapter list and returns it with the cached download records when it
         /// differs from the local copy; returns two empty lists when nothing changed.
         /// </summary>
-        public async Task<(List<Chapter>, List<DownloadRecord>)> DownloadChapters(Course course)
+        public async Task<(List<Chapter> Chapters, List<DownloadRecord> DownloadRecords)> DownloadChapters(Course course)
         {
             var server = new Curricula.Servers.CurriculaServer();
 

@@ -536,21 +536,22 @@ namespace BridaVan.Quarivan.Reading
             {
                 return;
             }
-            _storyPlayer?.Pause();
-            _storyPlayer?.Play(word.StartsAt);
+            if (_storyPlayer == null)
+            {
+                _storyPlayer = new DeviceStoryPlayer(_readingChapter, _deviceStorage, _client);
+            }
+            _storyPlayer.Pause();
+            _storyPlayer.Play(word.StartsAt);
         }
 
         /// <summary>
-        /// With a target language set, text-to-speech runs first, then the chapter audio for the
-        /// word unless a phrase is already playing.
+        /// Text-to-speech runs first, then the chapter audio for the word unless a phrase is
+        /// already playing.
         /// </summary>
         public async Task Pronounce(Word word)
         {
             _storyPlayer?.Pause();
-            if (Course.TargetLanguage != TargetLanguageCode.NotSet)
-            {
-                await _textToSpeech.Speak(Course, word.Target);
-            }
+            await _textToSpeech.Speak(Course, word.Target);
 
             if (_phrasePlayer == null)
             {

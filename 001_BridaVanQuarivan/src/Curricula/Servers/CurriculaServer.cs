@@ -12,7 +12,7 @@ namespace BridaVan.Quarivan.Curricula.Servers
     {
         #region Properties 
 
-        private readonly string _baseUrl = "https://curricula-service.example/api/Curricula";
+        private readonly string _baseUrl = DataStorage.Server("https://curricula-service.example/api/Curricula");
 
         #endregion Properties
 

@@ -15,7 +15,7 @@ namespace BridaVan.Quarivan.FlashCards.Servers
     /// </summary>
     public class FlashCardServer
     {
-        private readonly string _baseUrl = "https://lessons-v4.example/api/FlashCards";
+        private readonly string _baseUrl = DataStorage.Server("https://lessons-v4.example/api/FlashCards");
 
         /// <summary>
         /// The server compares the version in the path with its current one. The caller treats a

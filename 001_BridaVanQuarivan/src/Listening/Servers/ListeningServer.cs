@@ -8,7 +8,7 @@ namespace BridaVan.Quarivan.Listening.Servers
 {
     public class ListeningServer
     {
-        private readonly string _baseUrl = "https://listening-api.example/api/Listening/";
+        private readonly string _baseUrl = Shared.Models.DataStorage.Server("https://listening-api.example/api/Listening/");
 
         public async Task<GetListeningResponse> GetListening(Guid chapterId, int versionNumber)
         {

@@ -12,7 +12,7 @@ namespace BridaVan.Quarivan.Management.Server
         /// <summary>
         /// Base address for the management endpoints. No method reads it.
         /// </summary>
-        private readonly string _baseUrl = "https://content-api.example/api/Management";
+        private readonly string _baseUrl = Shared.Models.DataStorage.Server("https://content-api.example/api/Management");
 
         public async Task Override(Guid chapterId, TimeSpan startsAt, TimeSpan endsAt)
         {

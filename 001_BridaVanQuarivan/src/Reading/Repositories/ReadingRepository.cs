@@ -263,14 +263,19 @@ namespace BridaVan.Quarivan.Reading.Repositories
         }
 
         /// <summary>
-        /// If the chapter is absent or the read hit a lock, null is passed to Delete; a lock on the
-        /// delete itself retries every 100 ms without limit.
+        /// A chapter never downloaded is a no-op; a lock on the delete itself retries every 100 ms
+        /// without limit.
         /// </summary>
         public void Delete(Chapter chapter)
         {
             try
             {
                 var readingChapter = GetReadingChapter(chapter.Id);
+                if (readingChapter == null)
+                {
+                    return;
+                }
+
                 DBChapter.Delete(readingChapter);
             }
             catch (Exception ex)

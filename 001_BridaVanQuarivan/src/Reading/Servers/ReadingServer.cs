@@ -11,7 +11,7 @@ namespace BridaVan.Quarivan.Reading.Servers
 {
     public class ReadingServer
     {
-        readonly string _baseUrl = "https://app-v4.example/api/Reading/";
+        readonly string _baseUrl = DataStorage.Server("https://app-v4.example/api/Reading/");
         
         /// <summary>
         /// Sends the locally stored version so the server can compare it; throws on a non-success

@@ -16,7 +16,7 @@ namespace BridaVan.Quarivan.Speaking.Tests.Server
     /// </summary>
     public class TestsServer
     {
-        private readonly string _baseUrl = "https://speaking-api.example/api/Speaking";
+        private readonly string _baseUrl = Shared.Models.DataStorage.Server("https://speaking-api.example/api/Speaking");
         public async Task<List<Test>> GetTests(SpeakingChapter chapter)
         {
             var uri = $"{_baseUrl}/Chapters/{chapter.Id}/Tests/";
