@@ -1,4 +1,3 @@
-using BridaVan.Quarivan.Shared;
 using BridaVan.Quarivan.Shared.Enums;
 
 namespace BridaVan.Quarivan.Client.Texts

@@ -15,7 +15,6 @@ using BridaVan.Quarivan.Curricula;
 using BridaVan.Quarivan.Shared.Enums;
 using BridaVan.Quarivan.Shared.Models;
 using System.Collections.ObjectModel;
-using BridaVan.Quarivan.Client.Shared;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Shapes;
@@ -237,7 +236,7 @@ try
 {
 var chapter = chapterButton.Chapter;
 _isDownloading = true;
-var isReading = chapterButton.ChapterItem == ChapterItem.Read;
+var isReading = chapterButton.ChapterItem == ChapterItem.Reading;
 var downloadRecord = await _service
 .Download(chapter, isReading);
 _chapterCellViewModels.FirstOrDefault(x => x.Chapter.Id == chapter.Id)?.Update(downloadRecord);
@@ -251,7 +250,7 @@ _isDownloading = false;
 ).Start();
 }
 
-if (chapterButton.ChapterItem == ChapterItem.Speak)
+if (chapterButton.ChapterItem == ChapterItem.Speaking)
 {
 if (chapterButton.Chapter.Speaking)
 {
@@ -267,7 +266,7 @@ else
 await DisplayAlert(App.Name, _text.ComingSoon, _text.Okay);
 }
 
-if (chapterButton.ChapterItem == ChapterItem.Read)
+if (chapterButton.ChapterItem == ChapterItem.Reading)
 {
 if (chapterButton.Chapter.Reading)
 await Navigation.PushAsync(new BridaVan.Quarivan.Client.Phone.Reading.ReadingPage(_course,
@@ -275,7 +274,7 @@ chapterButton.Chapter), true);
 else await DisplayAlert(App.Name, _text.ComingSoon, _text.Okay);
 }
 
-if (chapterButton.ChapterItem == ChapterItem.Listen)
+if (chapterButton.ChapterItem == ChapterItem.Listening)
 {
 if (chapterButton.Chapter.Listening)
 await Navigation.PushAsync(new BridaVan.Quarivan.Client.Phone.Listening.ListeningPage(_course,
@@ -283,7 +282,7 @@ chapterButton.Chapter), true);
 else await DisplayAlert(App.Name, _text.ComingSoon, _text.Okay);
 }
 
-if (chapterButton.ChapterItem == ChapterItem.Write) await DisplayAlert(App.Name, _text.ComingSoon, _text.Okay);
+if (chapterButton.ChapterItem == ChapterItem.Writing) await DisplayAlert(App.Name, _text.ComingSoon, _text.Okay);
 }
 
 private async void ShareButton_Tapped(object sender, EventArgs e)

@@ -129,12 +129,9 @@ namespace BridaVan.Quarivan.Client.Phone.Curricula
             await Navigation.PushAsync(new ChaptersPage(course), true);
         }
 
-        /// <summary>
-        /// The English course uses TargetLanguage.Ingles, the enum member name as it stands.
-        /// </summary>
         private async void InglesButton_Tapped(object sender, EventArgs e)
         {
-            var course = new Course(TargetLanguage.Ingles, _taughtIn);
+            var course = new Course(TargetLanguage.English, _taughtIn);
             await Navigation.PushAsync(new ChaptersPage(course), true);
         }
     }

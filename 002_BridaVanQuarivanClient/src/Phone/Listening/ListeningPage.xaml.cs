@@ -1,4 +1,7 @@
 using BridaVan.Quarivan.Client.Shared.Controllers;
+using BridaVan.Quarivan.Client.Themes;
+using BridaVan.Quarivan.Listening;
+using BridaVan.Quarivan.Shared.Models;
 using FFImageLoading.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -8,9 +11,54 @@ namespace BridaVan.Quarivan.Client.Phone.Listening
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListeningPage : ContentPage
     {
-        public ListeningPage()
+        private readonly Course _course;
+        private readonly Chapter _chapter;
+        private readonly ListeningService _service;
+        private bool _busy;
+
+        public double StatusBarHeight => Device.RuntimePlatform == Device.iOS ? 35 : 0;
+        public FontSize FontSize => FontSize.Instance;
+        public Icons Icons { get; } = new Icons();
+        public bool Busy
+        {
+            get => _busy;
+            set
+            {
+                _busy = value;
+                OnPropertyChanged(nameof(Busy));
+            }
+        }
+
+        public ListeningPage(Course course, Chapter chapter)
         {
             InitializeComponent();
+
+            _course = course;
+            _chapter = chapter;
+            _service = new ListeningService(course, chapter);
+            Title = chapter.Title;
+            NavigationPage.SetHasNavigationBar(this, false);
+            BindingContext = this;
+
+            var backButtonTap = new TapGestureRecognizer();
+            backButtonTap.Tapped += async (sender, e) =>
+            {
+                OnExit();
+                await Navigation.PopAsync(true);
+            };
+            BackButton.GestureRecognizers.Add(backButtonTap);
+            BackButton.IsVisible = Device.RuntimePlatform == Device.iOS;
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            OnExit();
+            return base.OnBackButtonPressed();
+        }
+
+        private void OnExit()
+        {
+            _service.Pause();
         }
 
         /// <summary>

@@ -8,13 +8,11 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using BridaVan.Quarivan.Client.Texts;
-using BridaVan.Quarivan.Client.Extensions;
 using BridaVan.Quarivan.Client.Themes;
 using BridaVan.Quarivan.Client.Phone.PlayLists.CellViewModels;
 
 using BridaVan.Quarivan.Shared.Models;
 using BridaVan.Quarivan.Shared.Enums;
-using BridaVan.Quarivan.Shared.Adapters;
 using BridaVan.Quarivan.Shared.Extensions;
 
 using BridaVan.Quarivan.Curricula;
@@ -150,7 +148,7 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists
 
             if (_course == null)
             {
-                _course = new Course(TargetLanguage.RomanLatin, _taughtIn);
+                _course = new Course(TargetLanguage.Latin, _taughtIn);
             }
 
             SetFlag();
@@ -162,13 +160,13 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists
         {
             switch (_course.TargetLanguage)
             {
-                case TargetLanguage.RomanLatin:
+                case TargetLanguage.Latin:
                     TargetLanguageImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.RomanFlag.png");
                     break;
-                case TargetLanguage.FrenchFrance:
+                case TargetLanguage.French:
                     TargetLanguageImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.FrenchFlag.png");
                     break;
-                case TargetLanguage.EnglishUS:
+                case TargetLanguage.English:
                     TargetLanguageImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.USFlag.png");
                     break;
             }
@@ -199,19 +197,19 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists
             switch (action)
             {
                 case "Latin":
-                    _course = new Course(TargetLanguage.RomanLatin, _taughtIn);
+                    _course = new Course(TargetLanguage.Latin, _taughtIn);
                     break;
                 case "French":
-                    _course = new Course(TargetLanguage.FrenchFrance, _taughtIn);
+                    _course = new Course(TargetLanguage.French, _taughtIn);
                     break;
                 case "Latín":
-                    _course = new Course(TargetLanguage.RomanLatin, _taughtIn);
+                    _course = new Course(TargetLanguage.Latin, _taughtIn);
                     break;
                 case "Francés":
-                    _course = new Course(TargetLanguage.FrenchFrance, _taughtIn);
+                    _course = new Course(TargetLanguage.French, _taughtIn);
                     break;
                 case "Inglés":
-                    _course = new Course(TargetLanguage.EnglishUS, _taughtIn);
+                    _course = new Course(TargetLanguage.English, _taughtIn);
                     break;
             }
 

@@ -81,7 +81,7 @@ namespace BridaVan.Quarivan.Client.Phone.Reading
 
                     var storyDownload = await _readingService.Download(false);
 
-                    if (storyDownload.Words != null)
+                    if (storyDownload.words != null)
                     {
                         // If the reader switched chapters while the download was pending, the
                         // result belongs to the old chapter and is dropped rather than replacing
@@ -89,8 +89,8 @@ namespace BridaVan.Quarivan.Client.Phone.Reading
                         if (chapter.Id != _chapter.Id)
                             return;
 
-                        _words = storyDownload.Words;
-                        _pictures = storyDownload.Illustrations;
+                        _words = storyDownload.words;
+                        _pictures = storyDownload.pictures;
 
                         // DisplayStory runs again with the downloaded words and pictures; it
                         // clears the paragraph content and rebuilds it from scratch.

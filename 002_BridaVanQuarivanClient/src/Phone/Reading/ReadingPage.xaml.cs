@@ -1,5 +1,3 @@
-using BridaVan.Quarivan.Client.Shared.Models;
-using BridaVan.Quarivan.Client.Shared.Services;
 using BridaVan.Quarivan.Client.Shared.Views.Reading;
 using BridaVan.Quarivan.Client.Texts;
 using BridaVan.Quarivan.Client.Themes;
@@ -12,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -8,12 +8,10 @@ using BridaVan.Quarivan.Reading;
 using BridaVan.Quarivan.Reading.Device;
 using BridaVan.Quarivan.Reading.ExtensionMethods;
 using BridaVan.Quarivan.Reading.Models;
-using BridaVan.Quarivan.Shared;
 using BridaVan.Quarivan.Shared.Enums;
 using BridaVan.Quarivan.Shared.Extensions;
 using BridaVan.Quarivan.Shared.Models;
 using FFImageLoading.Forms;
-using FFImageLoading.Work;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -88,9 +86,9 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
                     RetryCount = 0,
                     RetryDelay = 250,
                     BitmapOptimizations = false,
-                    LoadingPlaceholder = ImageSource.FromFile(uri.filePath),
-                    ErrorPlaceholder = ImageSource.FromFile(uri.filePath),
-                    Source = ImageSource.FromUri(new Uri(uri.fileString)),
+                    LoadingPlaceholder = ImageSource.FromFile(uri.localFileName),
+                    ErrorPlaceholder = ImageSource.FromFile(uri.localFileName),
+                    Source = ImageSource.FromUri(new Uri(uri.remoteFileName)),
                 };
 
                 if (picture.HasWidth())
@@ -290,7 +288,7 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
                 var tuple = _readingService.Get();
 
                 _words = tuple.words;
-                _pictures = tuple.illustrations;
+                _pictures = tuple.pictures;
                 DisplayStory();
                 DisplaySideImages();
             });
@@ -407,9 +405,9 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
                         RetryCount = 0,
                         RetryDelay = 250,
                         BitmapOptimizations = false,
-                        LoadingPlaceholder = ImageSource.FromFile(uri.filePath),
-                        ErrorPlaceholder = ImageSource.FromFile(uri.filePath),
-                        Source = ImageSource.FromUri(new Uri(uri.fileString)),
+                        LoadingPlaceholder = ImageSource.FromFile(uri.localFileName),
+                        ErrorPlaceholder = ImageSource.FromFile(uri.localFileName),
+                        Source = ImageSource.FromUri(new Uri(uri.remoteFileName)),
                     };
 
                     if (picture.HasWidth())

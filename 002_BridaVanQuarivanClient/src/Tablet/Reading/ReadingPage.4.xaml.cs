@@ -1,20 +1,10 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using BridaVan.Quarivan.Client.Shared;
 using BridaVan.Quarivan.Client.Tablet.Reading.CellViewModels;
 using BridaVan.Quarivan.Client.Shared.Controllers;
-using BridaVan.Quarivan.Client.Shared.Models;
-using BridaVan.Quarivan.Client.Shared.Notifications;
-using BridaVan.Quarivan.Client.Shared.Pages;
-using BridaVan.Quarivan.Client.Shared.Pages.Tablet;
-using BridaVan.Quarivan.Client.Shared.ViewModels;
 using BridaVan.Quarivan.Client.Shared.Views.Reading;
-using BridaVan.Quarivan.Client.Shared.Services;
-using BridaVan.Quarivan.Client.Tablet.Pages;
-using BridaVan.Quarivan.Data;
 using BridaVan.Quarivan.Reading;
-using BridaVan.Quarivan.Reading.Attachment;
 using BridaVan.Quarivan.Reading.Device;
 using BridaVan.Quarivan.Reading.Models;
 

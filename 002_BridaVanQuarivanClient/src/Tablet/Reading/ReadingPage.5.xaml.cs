@@ -1,14 +1,11 @@
-using BridaVan.Quarivan.Client.Services;
 using BridaVan.Quarivan.Client.Shared.Controllers;
-using BridaVan.Quarivan.Client.Tablet.Base.Controllers;
-using BridaVan.Quarivan.Client.Tablet.Main.Library;
 using BridaVan.Quarivan.Client.Tablet.Reading.CellViewModels;
 using BridaVan.Quarivan.Client.Texts;
+using BridaVan.Quarivan.Curricula;
 using BridaVan.Quarivan.Reading;
 using BridaVan.Quarivan.Reading.Device;
 using BridaVan.Quarivan.Shared.Models;
 using System;
-using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
@@ -18,31 +15,17 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ReadingPage : ContentPage, IReadingServiceClient, IDeviceStoryPlayerClient
     {
-        private double _navigationBarHeight;
-
         public ReadingPage()
         {
             InitializeComponent();
 
-            // Reads the Android action bar height through the platform-specific API; the value is
-            // kept in a double field, so the float cast only narrows precision.
-            _navigationBarHeight = (float)On<Xamarin.Forms.PlatformConfiguration.Android>().GetActionBarHeight();
+            _text = Text.Instance;
+            _curriculaService = new CurriculaService();
 
-            // The page registers itself with both the story player and the reading service so it
-            // receives chapter and content callbacks; nothing shown here removes it again.
-            var deviceStory = xControls.Instance.DeviceStory;
-            deviceStory.AddClient(this);
+            NavigationPage.SetHasNavigationBar(this, false);
+            ChapterListView.ItemTemplate = CreateChapterCellTemplate();
 
-            var readingService = xControls.Instance.ReadingService;
-            readingService.AddClient(this);
-
-            // Choosing another user profile reruns Init, so the page reloads for that profile.
-            userProfileView.UserProfileSelected += UserProfileView_UserProfileSelected;
-        }
-
-        private void UserProfileView_UserProfileSelected(object sender, EventArgs e)
-        {
-            Init();
+            BindingContext = this;
         }
 
         /// <summary>
@@ -121,50 +104,5 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
                 return cell;
             });
         }
-
-        #region IReadingServiceClient
-
-        public void OnChapterChanged(IDeviceStoryPlayer deviceStoryPlayer)
-        {
-
-            // Callbacks may come from a background thread, so the label is updated on the UI
-            // thread.
-            Device.BeginInvokeOnMainThread(() =>
-            {
-                currentTitle.Text = deviceStoryPlayer.CurrentChapter.Title;
-            });
-        }
-
-        /// <summary>
-        /// The remaining client callbacks are not used by this page and finish at once.
-        /// </summary>
-        public Task OnMemeUpdated(IDeviceStoryPlayer deviceStory)
-        {
-            return Task.CompletedTask;
-        }
-
-        public Task OnSkillUpdated(IDeviceStoryPlayer deviceStory)
-        {
-            return Task.CompletedTask;
-        }
-
-        public Task OnSoundUpdated(IDeviceStoryPlayer deviceStory)
-        {
-            return Task.CompletedTask;
-        }
-
-        public Task OnStickerUpdated(IDeviceStoryPlayer deviceStory)
-        {
-            return Task.CompletedTask;
-        }
-
-        public Task OnIsPlayingChanged(IDeviceStoryPlayer deviceStory)
-        {
-            return Task.CompletedTask;
-        }
-
-        #endregion
-
-
     }
 }

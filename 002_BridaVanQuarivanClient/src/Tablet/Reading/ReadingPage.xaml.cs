@@ -5,10 +5,8 @@ using BridaVan.Quarivan.Curricula;
 using BridaVan.Quarivan.Shared.Enums;
 using BridaVan.Quarivan.Shared.Models;
 using BridaVan.Quarivan.Client.Shared.Views.Reading;
-using BridaVan.Quarivan.Client.Shared.Views.Settings;
 using BridaVan.Quarivan.Client.Tablet.Reading.CellViewModels;
 using Plugin.StoreReview;
-using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using System.Collections.Generic;
@@ -16,18 +14,48 @@ using System.Linq;
 using System.Collections.ObjectModel;
 using BridaVan.Quarivan.Reading;
 using System.Threading;
-using BridaVan.Quarivan.Client.Shared.Extensions;
 using Xamarin.Forms.Xaml;
 using BridaVan.Quarivan.Reading.Device;
-using BridaVan.Quarivan.Client.Shared.Views;
 using BridaVan.Quarivan.Reading.Models;
+using FFImageLoading.Forms;
 using System;
-using BridaVan.Quarivan.Client.Shared.Models;
 
 namespace BridaVan.Quarivan.Client.Tablet.Reading
 {
     public partial class ReadingPage : ContentPage, IReadingServiceClient, IDeviceStoryPlayerClient
     {
+        #region Fields
+
+        private Course _course;
+        private Chapter _chapter;
+        private ReadingService _readingService;
+        private CurriculaService _curriculaService;
+        private TaughtIn _taughtIn;
+        private IText _text;
+
+        private List<Word> _words;
+        private List<Illustration> _pictures;
+        private List<WordView> _wordViews = new List<WordView>();
+        private StorySettings _storySettings;
+
+        private bool _isActive;
+        private bool _isLoading;
+        private double _loadingProgress;
+        private int _paragraph;
+        private int _numberOfParagraphs;
+        private bool _isPronouncing;
+        private Word _tappedWord;
+        private TimeSpan _lastStartsAt;
+        private TimeSpan _lastEndsAt;
+
+        private double _newFontSize;
+        private bool _willChangeFontSize;
+
+        private Illustration _selectedIllustration;
+        private CachedImage _selectedCachedImage;
+
+        #endregion
+
         #region OnAppearing / OnDisappearing
 
         /// <summary>
@@ -576,6 +604,42 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
         }
 
         #region Properties
+
+        public FontSize FontSize => FontSize.Instance;
+        public Icons Icons { get; } = new Icons();
+
+        private bool _busy;
+        public bool Busy
+        {
+            get { return _busy; }
+            set
+            {
+                _busy = value;
+                OnPropertyChanged(nameof(Busy));
+            }
+        }
+
+        private bool _isBuffering;
+        public bool IsBuffering
+        {
+            get { return _isBuffering; }
+            set
+            {
+                _isBuffering = value;
+                OnPropertyChanged(nameof(IsBuffering));
+            }
+        }
+
+        private ObservableCollection<ChapterCellViewModel> _chapterCellViewModels = new ObservableCollection<ChapterCellViewModel>();
+        public ObservableCollection<ChapterCellViewModel> ChapterCellViewModels
+        {
+            get { return _chapterCellViewModels; }
+            set
+            {
+                _chapterCellViewModels = value;
+                OnPropertyChanged(nameof(ChapterCellViewModels));
+            }
+        }
 
         /// <summary>
         /// Raises PropertyChanged so the loading overlay bound to it updates.

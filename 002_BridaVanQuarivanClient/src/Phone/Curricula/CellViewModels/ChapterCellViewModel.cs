@@ -1,4 +1,3 @@
-using BridaVan.Quarivan.Client.Shared.Util;
 using BridaVan.Quarivan.Client.Themes;
 using BridaVan.Quarivan.Shared.Models;
 

@@ -13,7 +13,7 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists.CellViewModels
         public FontSize FontSize { get => FontSize.Instance; }
         public Icons Icons { get; private set; }
         
-        public Shared.Models.Chapter Chapter { get; }
+        public BridaVan.Quarivan.Shared.Models.Chapter Chapter { get; }
         
         public bool IsDownloaded { get; private set; }
 
@@ -78,7 +78,7 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists.CellViewModels
             }
         }
 
-        public StoryCellViewModel(Shared.Models.Chapter chapter, bool isDownloaded)
+        public StoryCellViewModel(BridaVan.Quarivan.Shared.Models.Chapter chapter, bool isDownloaded)
         {
             IsDownloaded = isDownloaded;
             Chapter = chapter;
@@ -97,7 +97,7 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists.CellViewModels
             Opacity = 1.0;
         }
 
-        private void SetTitle(Shared.Models.Chapter chapter)
+        private void SetTitle(BridaVan.Quarivan.Shared.Models.Chapter chapter)
         {
             // Pads only single-digit indexes: chapter 7 becomes "07 Title", 12 stays "12 Title"; a
             // negative index would still get a leading zero.

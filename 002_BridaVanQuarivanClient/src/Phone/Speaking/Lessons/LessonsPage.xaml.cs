@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using BridaVan.Quarivan.Client.Phone.Speaking.Lecture;
 using BridaVan.Quarivan.Client.Phone.Speaking.Lessons.CellViewModels;
+using BridaVan.Quarivan.Client.Phone.Speaking.Lessons.Enums;
 using BridaVan.Quarivan.Client.Phone.Speaking.Lessons.ViewModels;
 using BridaVan.Quarivan.Client.Phone.Speaking.Tests;
 using BridaVan.Quarivan.Client.Shared.Controllers;

@@ -6,6 +6,13 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
 {
 	public partial class TestPage : ContentPage, global::BridaVan.Quarivan.Shared.Device.ISpeechRecognitionParent, global::BridaVan.Quarivan.Speaking.Tests.Device.IDevicePlayerClient
 	{
+		private Grid RootView, MediaPlayerView, Header, BackButton, TeacherGrid, RecordButton, RecordStopButton, SuccessView, FailedView;
+		private Image TeacherImage;
+		private CachedImage PronunciatorImage, RecordButtonBackgroundImage, WrongCircleImage, CorrectCircleImage, RecordButtonImage,
+			RecordButtonHightlightImage, RecordStopButtonImage, GreedDotImage, RedDotImage, DarkBlueDotImage;
+		private FontAwesome RecordButtonIcon, RecordButtonIconSlash;
+		private Label TotalCorrectLabel, CorrectLabel, TotalWrongLabel, WrongLabel, TotalTotalLabel, TotalLabel;
+
 		/// <summary>
 		/// Builds the page in code: a root grid whose later children (success and failure overlays,
 		/// then the loading frame) are added after the main view, so they draw on top of it. The

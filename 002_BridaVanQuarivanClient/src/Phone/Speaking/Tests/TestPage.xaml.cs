@@ -1,5 +1,3 @@
-using BridaVan.Quarivan.Client.Models.Enums;
-using BridaVan.Quarivan.Client.Shared.Mappers;
 using BridaVan.Quarivan.Client.Themes;
 using BridaVan.Quarivan.Client.Texts;
 using BridaVan.Quarivan.Shared.Device;
@@ -87,17 +85,17 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
             tap.Tapped += TeacherGrid_Tapped;
             TeacherGrid.GestureRecognizers.Add(tap);
 
-            TeacherImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.teacher_test.png", null);
-            RecordButtonBackgroundImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.LightBlueCircle.png", null);
-            RecordButtonImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.DarkBlueCircle.png", null);
-            RecordStopButtonImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.DarkRedCircle.png", null);
-            RecordButtonHightlightImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.GreenCircle.png", null);
-            GreedDotImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.GreenDot.png", null);
-            RedDotImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.RedDot.png", null);
-            DarkBlueDotImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.DarkBlueDot.png", null);
+            TeacherImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.teacher_test.png");
+            RecordButtonBackgroundImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.LightBlueCircle.png");
+            RecordButtonImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.DarkBlueCircle.png");
+            RecordStopButtonImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.DarkRedCircle.png");
+            RecordButtonHightlightImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.GreenCircle.png");
+            GreedDotImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.GreenDot.png");
+            RedDotImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.RedDot.png");
+            DarkBlueDotImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.DarkBlueDot.png");
             // The pronunciator image resource name is built from the test's Pronunciator value, so
             // that value must match an embedded resource name.
-            PronunciatorImage.Source = ImageSource.FromResource($"BridaVan.Quarivan.Client.Images.{test.Pronunciator}.png", null);
+            PronunciatorImage.Source = ImageSource.FromResource($"BridaVan.Quarivan.Client.Images.{test.Pronunciator}.png");
             Busy = true;
             _isLoading = true;
 
@@ -222,7 +220,7 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
 
             var response = _service.Execute();
 
-            if (_service.State == TestState.SpeechRecognition)
+            if (_service.State == TestState.IsListeningToAnswer)
             {
                 OnAnimateRecordButton();
             }
@@ -259,7 +257,7 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
             {
                 Task task1 = null;
                 Task task2 = null;
-                if (_state == TestState.Pronunciator)
+                if (_state == TestState.IsCorrectingStudent)
                 {
                     task1 = TeacherImage.FadeTo(0, 250, Easing.SinInOut);
                     task2 = PronunciatorImage.FadeTo(1, 250, Easing.SinInOut);
@@ -392,7 +390,7 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
         private void SetScore()
         {
             decimal total = _service.Questions.Count;
-            decimal correct = _service.Questions.Count(x => x.Status == QuestionStatus.Correct);
+            decimal correct = _service.Questions.Count(x => x.Status == QuestionStatus.Passed);
             decimal failed = _service.Questions.Count(x => x.Status == QuestionStatus.Failed);
 
             var imagePassedPercent = "000";
@@ -445,8 +443,8 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
                 CorrectLabel.Text = _text.Correct;
                 TotalWrongLabel.Text = failed.ToString();
                 WrongLabel.Text = _text.Wrong;
-                WrongCircleImage.Source = ImageSource.FromResource($"BridaVan.Quarivan.Client.Images.PercentWrong.Wrong_{imageFailedPercent}.png", null);
-                CorrectCircleImage.Source = ImageSource.FromResource($"BridaVan.Quarivan.Client.Images.PercentCorrect.Correct_{imagePassedPercent}.png", null);
+                WrongCircleImage.Source = ImageSource.FromResource($"BridaVan.Quarivan.Client.Images.PercentWrong.Wrong_{imageFailedPercent}.png");
+                CorrectCircleImage.Source = ImageSource.FromResource($"BridaVan.Quarivan.Client.Images.PercentCorrect.Correct_{imagePassedPercent}.png");
             });
 
         }
@@ -484,7 +482,7 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
 
         /// <summary>
         /// The flag is checked here but set only once the main-thread callback runs. The highlight
-        /// blinks once a second for as long as the service stays in SpeechRecognition, and the
+        /// blinks once a second for as long as the service stays in IsListeningToAnswer, and the
         /// icons are swapped back when it leaves that state.
         /// </summary>
         public void OnAnimateRecordButton()
@@ -499,7 +497,7 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
                 _isAnimatingRecordButton = true;
                 RecordButtonIcon.IsVisible = true;
                 RecordButtonIconSlash.IsVisible = false;
-                while (_service.State == TestState.SpeechRecognition)
+                while (_service.State == TestState.IsListeningToAnswer)
                 {
 
                     RecordButtonHightlightImage.IsVisible = true;

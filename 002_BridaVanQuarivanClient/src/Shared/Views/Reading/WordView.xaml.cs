@@ -1,6 +1,5 @@
 using BridaVan.Quarivan.Client.Themes;
 using BridaVan.Quarivan.Reading.Models;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

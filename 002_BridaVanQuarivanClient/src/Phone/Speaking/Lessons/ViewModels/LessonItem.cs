@@ -26,14 +26,14 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Lessons.ViewModels
 
             Index = lesson.Index;
 
-            // Any status other than Open or Bookmark, including values added later, shows as
+            // Any status other than Opened or Bookmarked, including values added later, shows as
             // Closed.
             switch (lesson.Status)
             {
-                case LessonStatus.Open:
+                case LessonStatus.Opened:
                     Icon = LessonItemIcon.Opened;
                     break;
-                case LessonStatus.Bookmark:
+                case LessonStatus.Bookmarked:
                     Icon = LessonItemIcon.Bookmarked;
                     break;
                 default:

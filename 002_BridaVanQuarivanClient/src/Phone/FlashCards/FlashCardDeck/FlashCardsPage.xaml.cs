@@ -1,20 +1,50 @@
 using System;
+using System.Threading.Tasks;
+using BridaVan.Quarivan.Client.Texts;
+using BridaVan.Quarivan.Client.Themes;
 using BridaVan.Quarivan.FlashCards;
 using BridaVan.Quarivan.FlashCards.Models;
 using BridaVan.Quarivan.Shared.Extensions;
+using BridaVan.Quarivan.Shared.Models;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace BridaVan.Quarivan.Client.Phone.FlashCards.FlashCardDeck
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FlashCardsPage : ContentPage, IFlashCardServiceClient
     {
+        private readonly FlashCardService _service;
+        private readonly IText _text;
+        private bool _isActivePage;
+        private bool _busy;
+
+        public double StatusBarHeight => Device.RuntimePlatform == Device.iOS ? 35 : 0;
+        public FontSize FontSize => FontSize.Instance;
+        public Icons Icons { get; } = new Icons();
+        public bool Busy
+        {
+            get => _busy;
+            set
+            {
+                _busy = value;
+                OnPropertyChanged(nameof(Busy));
+            }
+        }
+
         /// <summary>
-        /// Protected constructor: the page is built through a subclass, which supplies the deck and
-        /// the service behind _service.
+        /// The page stays Busy until the deck has loaded and shows its first card.
         /// </summary>
-        protected FlashCardsPage(Deck deck)
+        public FlashCardsPage(Course course, Chapter chapter, Deck deck)
         {
             InitializeComponent();
+
+            _service = new FlashCardService(this, course, chapter, deck);
+            _text = Text.Instance;
+            Title = chapter.Title;
+            NavigationPage.SetHasNavigationBar(this, false);
+            Busy = true;
+            BindingContext = this;
 
             var backButtonTapGestureRecognizer = new TapGestureRecognizer();
             backButtonTapGestureRecognizer.Tapped += async (sender, e) =>
@@ -73,5 +103,47 @@ namespace BridaVan.Quarivan.Client.Phone.FlashCards.FlashCardDeck
                 }
             });
         }
+
+        protected override bool OnBackButtonPressed()
+        {
+            OnExit();
+            return base.OnBackButtonPressed();
+        }
+
+        private void OnExit()
+        {
+            _isActivePage = false;
+            _service.OnEnd();
+        }
+
+        /// <summary>
+        /// Moves to the next card of the deck and asks the learner for it.
+        /// </summary>
+        private async Task NextFlashCard()
+        {
+            if (_service.NextFlashCard())
+                await _service.AskStudent();
+        }
+
+        #region IFlashCardServiceClient
+
+        public void MediaItemFailed()
+        {
+            Device.BeginInvokeOnMainThread(() => DisplayAlert(App.Name, _text.MediaFailed, _text.Okay));
+        }
+
+        public void OnWillPlayAnswer()
+        {
+        }
+
+        public void OnWillReplayStudentsAnswer()
+        {
+        }
+
+        public void OnDidFlashCardCompleted()
+        {
+        }
+
+        #endregion
     }
 }
