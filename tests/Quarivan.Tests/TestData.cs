@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
+using ContentServer;
+using PhoneHost;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -7,16 +10,37 @@ using Xunit;
 namespace Quarivan.Tests
 {
     /// <summary>
-    /// Points the app's data folder (QUARIVAN_DATA) at a new empty temporary folder.
+    /// Points the app's data folder (QUARIVAN_DATA) at a new empty temporary folder, and the app's
+    /// servers (QUARIVAN_SERVER) at a content server started in this process.
     /// </summary>
     public static class TestData
     {
+        public static readonly Guid LatinEnglish = new Guid("6a0d1c3e-1b7a-4c55-9d2e-0c1f5e7a1001");
+        public static readonly Guid Chapter1 = new Guid("10000000-0000-4000-8000-000000000011");
+        public static readonly Guid Chapter2 = new Guid("10000000-0000-4000-8000-000000000012");
+
         public static string NewFolder()
         {
             var folder = Path.Combine(Path.GetTempPath(), "quarivan-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             Environment.SetEnvironmentVariable("QUARIVAN_DATA", folder);
             return folder;
+        }
+
+        public static async Task<RunningServer> StartServer()
+        {
+            NewFolder();
+            var server = await Program.StartAsync();
+            Environment.SetEnvironmentVariable("QUARIVAN_SERVER", server.Url);
+            return server;
+        }
+
+        /// <summary>
+        /// Starts the app in the phone host, as the phone would.
+        /// </summary>
+        public static Host StartPhone(bool tablet = false)
+        {
+            return Host.Start(tablet, TextWriter.Null);
         }
     }
 }
