@@ -153,5 +153,13 @@ namespace Xamarin.Essentials
             _granted[typeof(TPermission)] = PermissionStatus.Granted;
             return Task.FromResult(PermissionStatus.Granted);
         }
+
+        /// <summary>
+        /// Forgets every grant, as on a new phone (for the host and the tests).
+        /// </summary>
+        public static void Reset()
+        {
+            _granted.Clear();
+        }
     }
 }

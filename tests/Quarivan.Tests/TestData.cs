@@ -24,6 +24,7 @@ namespace Quarivan.Tests
             var folder = Path.Combine(Path.GetTempPath(), "quarivan-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             Environment.SetEnvironmentVariable("QUARIVAN_DATA", folder);
+            Xamarin.Essentials.Permissions.Reset();
             return folder;
         }
 
@@ -41,6 +42,16 @@ namespace Quarivan.Tests
         public static Host StartPhone(bool tablet = false)
         {
             return Host.Start(tablet, TextWriter.Null);
+        }
+
+        /// <summary>
+        /// From the welcome page to a course's chapter list, with the server's chapters shown.
+        /// </summary>
+        public static void OpenChapters(Host phone, string language = "I speak English", string course = "LatinButton")
+        {
+            phone.Execute("tap " + language);
+            phone.Execute("tap " + course);
+            phone.Execute("wait 1");
         }
     }
 }
