@@ -52,6 +52,11 @@ namespace BridaVan.Quarivan.Client.Phone.Curricula
                 Grid.SetRow(SpanishUniversityButton, 4);
                 Grid.SetRow(EnglishUniversityButton, 2);
             }
+            else
+            {
+                Grid.SetRow(SpanishUniversityButton, 2);
+                Grid.SetRow(EnglishUniversityButton, 4);
+            }
         }
 
         async void SpanishUniversity_ButtonTapped(object sender, EventArgs e)

@@ -166,6 +166,9 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists
                 case TargetLanguage.French:
                     TargetLanguageImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.FrenchFlag.png");
                     break;
+                case TargetLanguage.Italian:
+                    TargetLanguageImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.ItalianFlag.png");
+                    break;
                 case TargetLanguage.English:
                     TargetLanguageImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.USFlag.png");
                     break;
@@ -464,10 +467,11 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists
             {
                 var (Chapters, DownloadRecords) = _curriculaService.GetChapters(_course);
 
+                // Shown even when empty, so a course change never leaves the old course's stories.
+                DisplayStories(Chapters, DownloadRecords);
+
                 if (Chapters.Any())
                 {
-                    DisplayStories(Chapters, DownloadRecords);
-
                     Busy = false;
                 }
 
@@ -489,6 +493,8 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists
                 // An empty server result leaves any list already shown from local data in place.
                 if (!Chapters.Any())
                 {
+                    Busy = false;
+
                     return;
                 }
 
@@ -505,6 +511,8 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists
             }
             catch (Exception e)
             {
+                Busy = false;
+
                 // Alerts are shown on the main thread because this can run on the background
                 // thread started by GetChapters. A no-internet error alerts only when no stories
                 // are on screen, so cached stories stay usable offline quietly.
