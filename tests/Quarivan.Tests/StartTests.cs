@@ -101,7 +101,7 @@ namespace Quarivan.Tests
             using var again = TestData.StartPhone();
             TestData.OpenChapters(again);
             var stored = Screen.WaitFor(again, "02 Aqua");
-            Assert.Contains("01 Villa", stored);
+            Assert.Matches(@"CardToAnimate\n\s*Label ""01 Villa""", stored);
             Assert.DoesNotContain("[alert]", again.Log);
         }
 

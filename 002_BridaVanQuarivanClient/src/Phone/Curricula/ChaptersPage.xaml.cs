@@ -128,7 +128,7 @@ var chapterCellViewModel = new ChapterCellViewModel(chapter, downloadRecord);
 _chapterCellViewModels.Add(chapterCellViewModel);
 if (chapter.Index == 1) FirstCellView = chapterCellViewModel;
 }
-Device.BeginInvokeOnMainThread(AnimateFirstIcons);
+if (viewModels.Chapters.Any()) Device.BeginInvokeOnMainThread(AnimateFirstIcons);
 Busy = false;
 ChapterCellViewModels =
 new ObservableCollection<ChapterCellViewModel>(_chapterCellViewModels);
