@@ -122,6 +122,7 @@ namespace Quarivan.Tests
             screen = Screen.WaitFor(phone, s => Icon(s, 1) == "pause");
             Assert.Equal("pause", Icon(screen, 1));
             Assert.Equal("play", Icon(screen, 0));
+            phone.Execute("back");
         }
 
         [Fact]
