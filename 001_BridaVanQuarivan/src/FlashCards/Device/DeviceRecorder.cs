@@ -79,12 +79,13 @@ namespace BridaVan.Quarivan.FlashCards.Device
 
         /// <summary>
         /// Clearing the card makes RecordingExists false even though the previous file path is
-        /// still held.
+        /// still held. A replay in progress stops too.
         /// </summary>
         public void Abort()
         {
             _flashCard = null;
             _recorder.StopRecording(false);
+            _player.Pause();
         }
 
         /// <summary>
