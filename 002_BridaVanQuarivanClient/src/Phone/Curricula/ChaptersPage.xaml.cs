@@ -297,7 +297,7 @@ else shareLink = App.SpanishShareLink;
 await Share.RequestAsync(new ShareTextRequest
 {
   Uri = shareLink,
-  Title = _text.ShareLinkTitle
+  Title = _text.ShareLinkTitle.Replace("~", _course.Title.ToString())
 });
 }
 catch (Exception ex)

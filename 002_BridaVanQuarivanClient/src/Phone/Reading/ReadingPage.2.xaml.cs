@@ -294,7 +294,7 @@ namespace BridaVan.Quarivan.Client.Phone.Reading
                 await Share.RequestAsync(new ShareTextRequest
                 {
                     Uri = link,
-                    Title = _text.ShareLinkTitle
+                    Title = _text.ShareLinkTitle.Replace("~", _course.Title.ToString())
                 });
 
                 await ShareGrid.FadeTo(0, 250);

@@ -166,6 +166,7 @@ namespace BridaVan.Quarivan.Client.Phone.Reading
 
             TapGestureRecognizer startShadowTapGestureRecognizer = new TapGestureRecognizer();
             startShadowTapGestureRecognizer.Tapped += StartShadowButton_Tapped;
+            StartShadowButton.GestureRecognizers.Add(startShadowTapGestureRecognizer);
 
             TapGestureRecognizer endShadowTapGestureRecognizer = new TapGestureRecognizer();
             endShadowTapGestureRecognizer.Tapped += EndShadowButton_Tapped;
@@ -345,6 +346,9 @@ namespace BridaVan.Quarivan.Client.Phone.Reading
                     ErrorPlaceholder = ImageSource.FromFile(localFilePath),
                     Source = ImageSource.FromUri(new Uri(webResourcePath))
                 };
+                TapGestureRecognizer illustrationTapGestureRecognizer = new TapGestureRecognizer();
+                illustrationTapGestureRecognizer.Tapped += Illustration_Tapped;
+                image.GestureRecognizers.Add(illustrationTapGestureRecognizer);
                 ParagraphWordsContent.Children.Add(image);
 
                 // Explicit size requests are applied only when the illustration provides them;
@@ -381,7 +385,7 @@ namespace BridaVan.Quarivan.Client.Phone.Reading
             wordsContainer.AlignItems = FlexAlignItems.Start;
             wordsContainer.AlignContent = FlexAlignContent.Start;
             wordsContainer.VerticalOptions = LayoutOptions.Start;
-            wordsContainer.Direction = FlexDirection.Column;
+            wordsContainer.Direction = FlexDirection.Row;
             wordsContainer.FlowDirection = FlowDirection.LeftToRight;
             wordsContainer.Margin = new Thickness(0, 0, 0, 30);
             wordsContainer.Background = null;
