@@ -207,10 +207,28 @@ namespace Quarivan.Tests
 
             Assert.Contains("[alert] \"Quarivan\" \"Success\"", phone.Log);
             Assert.Contains("CachedImage _selectedCachedImage", screen);
+            var page = (Page)phone.App.MainPage.Navigation.NavigationStack.Last();
+            Assert.Equal(120, page.Descendants().OfType<FFImageLoading.Forms.CachedImage>().Single().HeightRequest);
             Assert.DoesNotContain("IllustrationUpdateView", phone.Execute("screen"));
             var reading = await new ReadingServer().GetReading(new Chapter { Id = TestData.Chapter1 }, 1);
             Assert.Equal(2, reading.ReadingChapter.Version);
             Assert.Equal((0.8, 120.0), (reading.Illustrations[0].Phone_Width, reading.Illustrations[0].Phone_Height));
+        }
+
+        [Fact]
+        public async Task AStaffUpdateTheServerRefusesShowsItsMessage()
+        {
+            await using var server = await TestData.StartServer();
+            using var phone = OpenStory();
+
+            phone.Execute("tap la-en-01.png");
+            phone.Execute("set IllustrationIndexTextBox x");
+            phone.Execute("tap UpdatePhoneButton");
+            phone.Execute("wait 0.5");
+
+            Assert.Contains("[alert] \"Quarivan\" \"System.Exception: Invalid index 'x'", phone.Log);
+            Assert.DoesNotContain("Success", phone.Log);
+            Assert.DoesNotContain("[crash]", phone.Log);
         }
 
         [Fact]

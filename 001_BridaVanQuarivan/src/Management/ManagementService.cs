@@ -5,8 +5,7 @@ using System.Threading.Tasks;
 namespace BridaVan.Quarivan.Management
 {
     /// <summary>
-    /// Passes editing calls to the content server. The Update*Illustration methods are async void:
-    /// callers cannot await them, and their exceptions are not returned through a Task.
+    /// Passes editing calls to the content server; a refused edit throws with the server's message.
     /// </summary>
     public class ManagementService
     {
@@ -29,25 +28,25 @@ namespace BridaVan.Quarivan.Management
             await server.Update(id, target, native, startsAt, endsAt, index);
         }
 
-        public async void UpdateMacIllustration(Guid id, string index, string mac, string width, string height)
+        public async Task UpdateMacIllustration(Guid id, string index, string mac, string width, string height)
         {
             var server = new ManagementServer();
             await server.UpdateMacIllustration(id, index, mac, width, height);
         }
 
-        public async void UpdateWindowsIllustration(Guid id, string index, string windows, string width, string height)
+        public async Task UpdateWindowsIllustration(Guid id, string index, string windows, string width, string height)
         {
             var server = new ManagementServer();
             await server.UpdateWindowsIllustration(id, index, windows, width, height);
         }
 
-        public async void UpdateTabletIllustration(Guid id, string index, string tablet, string width, string height)
+        public async Task UpdateTabletIllustration(Guid id, string index, string tablet, string width, string height)
         {
             var server = new ManagementServer();
             await server.UpdateTabletIllustration(id, index, tablet, width, height);
         }
 
-        public async void UpdatePhoneIllustration(Guid iD, string index, string phone, string width, string height)
+        public async Task UpdatePhoneIllustration(Guid iD, string index, string phone, string width, string height)
         {
             var server = new ManagementServer();
             await server.UpdatePhoneIllustration(iD, index, phone, width, height);

@@ -314,9 +314,9 @@ namespace BridaVan.Quarivan.Client.Phone.Reading
             {
                 var managementService = new ManagementService();
                 // The raw text box values are sent to the server; the local copy is updated only
-                // after the success alert, so a conversion failure below leaves the image sizes
-                // unchanged and is shown in the error alert.
-                managementService.UpdatePhoneIllustration(_selectedIllustration.ID, IllustrationIndexTextBox.Text, IllustrationPhoneTextBox.Text, IllustrationPhoneWidthTextBox.Text, IllustrationPhoneHeightTextBox.Text);
+                // after the success alert, so a refused edit or a conversion failure below leaves
+                // the image sizes unchanged and is shown in the error alert.
+                await managementService.UpdatePhoneIllustration(_selectedIllustration.ID, IllustrationIndexTextBox.Text, IllustrationPhoneTextBox.Text, IllustrationPhoneWidthTextBox.Text, IllustrationPhoneHeightTextBox.Text);
 
                 await DisplayAlert(App.Name, "Success", _text.Okay);
 
