@@ -213,6 +213,7 @@ namespace PhoneHost
                 ?? nodes.FirstOrDefault(n => n.Text?.Trim() == arg)
                 ?? nodes.FirstOrDefault(n => string.Equals(n.Text?.Trim(), arg, StringComparison.OrdinalIgnoreCase))
                 ?? nodes.FirstOrDefault(n => n.Text != null && n.Text.IndexOf(arg, StringComparison.OrdinalIgnoreCase) >= 0)
+                ?? nodes.FirstOrDefault(n => n.Element is Image && n.Value?.IndexOf(arg, StringComparison.OrdinalIgnoreCase) >= 0)
                 ?? throw new HostException($"nothing named or showing \"{arg}\" on the screen");
         }
 

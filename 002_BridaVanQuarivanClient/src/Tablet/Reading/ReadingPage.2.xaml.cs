@@ -101,6 +101,10 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
                     cachedImage.HeightRequest = picture.GetHeight();
                 }
 
+                var illustrationTapGestureRecognizer = new TapGestureRecognizer();
+                illustrationTapGestureRecognizer.Tapped += Illustration_Tapped;
+                cachedImage.GestureRecognizers.Add(illustrationTapGestureRecognizer);
+
                 ParagraphWordsContent.Children.Add(cachedImage);
             }            
 
@@ -133,7 +137,7 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
                 AlignItems = FlexAlignItems.End,
                 AlignContent = FlexAlignContent.End,
                 VerticalOptions = LayoutOptions.Start,
-                Direction = FlexDirection.Column,
+                Direction = FlexDirection.Row,
                 FlowDirection = FlowDirection.LeftToRight,
                 Margin = new Thickness(0, 0, 0, exitSpacing),
                 Background = null,
@@ -419,6 +423,10 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
                     {
                         cachedImage.HeightRequest = picture.GetHeight();
                     }
+
+                    var illustrationTapGestureRecognizer = new TapGestureRecognizer();
+                    illustrationTapGestureRecognizer.Tapped += Illustration_Tapped;
+                    cachedImage.GestureRecognizers.Add(illustrationTapGestureRecognizer);
 
                     rowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
 

@@ -148,6 +148,7 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
             FrenchCourseHighlighter.IsVisible = false;
             LatinCourseHighlighter.IsVisible = false;
             EnglishCourseHighlighter.IsVisible = false;
+            ItalianCourseHighlighter.IsVisible = false;
         }
 
         private async void DownloadChapter_Tapped(object sender, EventArgs e)
@@ -217,6 +218,80 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
             ReadingUpdateView.IsVisible = false;
         }
 
+        private async void UpdateTabletButton_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                // The raw text box values are sent to the server; the local copy and the image are
+                // updated after the success alert.
+                new ManagementService().UpdateTabletIllustration(_selectedIllustration.ID, IllustrationIndexTextBox.Text, IllustrationTabletTextBox.Text, IllustrationTabletWidthTextBox.Text, IllustrationTabletHeightTextBox.Text);
+                await DisplayAlert(App.Name, "Success", _text.Okay);
+
+                _selectedIllustration.Tablet_Width = Convert.ToDouble(IllustrationTabletWidthTextBox.Text);
+                _selectedIllustration.Tablet_Height = Convert.ToDouble(IllustrationTabletHeightTextBox.Text);
+                ResizeSelectedIllustration();
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert(App.Name, ex.ToString(), _text.Okay);
+            }
+        }
+
+        private async void UpdateWindowsButton_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                new ManagementService().UpdateWindowsIllustration(_selectedIllustration.ID, IllustrationIndexTextBox.Text, IllustrationWindowsTextBox.Text, IllustrationWindowsWidthTextBox.Text, IllustrationWindowsHeightTextBox.Text);
+                await DisplayAlert(App.Name, "Success", _text.Okay);
+
+                _selectedIllustration.Windows_Width = Convert.ToDouble(IllustrationWindowsWidthTextBox.Text);
+                _selectedIllustration.Windows_Height = Convert.ToDouble(IllustrationWindowsHeightTextBox.Text);
+                ResizeSelectedIllustration();
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert(App.Name, ex.ToString(), _text.Okay);
+            }
+        }
+
+        private async void UpdateMacButton_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                new ManagementService().UpdateMacIllustration(_selectedIllustration.ID, IllustrationIndexTextBox.Text, IllustrationMacTextBox.Text, IllustrationMacWidthTextBox.Text, IllustrationMacHeightTextBox.Text);
+                await DisplayAlert(App.Name, "Success", _text.Okay);
+
+                _selectedIllustration.Mac_Width = Convert.ToDouble(IllustrationMacWidthTextBox.Text);
+                _selectedIllustration.Mac_Height = Convert.ToDouble(IllustrationMacHeightTextBox.Text);
+                ResizeSelectedIllustration();
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert(App.Name, ex.ToString(), _text.Okay);
+            }
+        }
+
+        /// <summary>
+        /// The size of the platform this runs on is applied to the tapped image; a size left at 0
+        /// keeps the image's current one.
+        /// </summary>
+        private void ResizeSelectedIllustration()
+        {
+            if (_selectedIllustration.HasWidth())
+            {
+                _selectedCachedImage.WidthRequest = _selectedIllustration.GetWidth();
+            }
+            if (_selectedIllustration.HasHeight())
+            {
+                _selectedCachedImage.HeightRequest = _selectedIllustration.GetHeight();
+            }
+        }
+
+        private void CloseIllustrationButton_Clicked(object sender, EventArgs e)
+        {
+            IllustrationUpdateView.IsVisible = false;
+        }
+
         private async void YesReviewButton_Tapped(object sender, EventArgs e)
         {
             try
@@ -239,6 +314,23 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
             }
         }
 
+        /// <summary>
+        /// Shared by the review and share prompts' not-now buttons: both prompts are hidden.
+        /// </summary>
+        private async void NotNowButton_Tapped(object sender, EventArgs e)
+        {
+            if (ReviewGrid.IsVisible)
+            {
+                await ReviewGrid.FadeTo(0, 250);
+            }
+            if (ShareGrid.IsVisible)
+            {
+                await ShareGrid.FadeTo(0, 250);
+            }
+            ShareGrid.IsVisible = false;
+            ReviewGrid.IsVisible = false;
+        }
+
         private async void YesShareButton_Tapped(object sender, EventArgs e)
         {
             try
@@ -256,12 +348,12 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
                 var message = new ShareTextRequest
                 {
                     Uri = uri,
-                    Title = _text.ShareLinkTitle
+                    Title = _text.ShareLinkTitle.Replace("~", _course.Title)
                 };
                 await Share.RequestAsync(message);
 
-                await ReviewGrid.FadeTo(0, 250);
-                ReviewGrid.IsVisible = false;
+                await ShareGrid.FadeTo(0, 250);
+                ShareGrid.IsVisible = false;
             }
             catch (Exception ex)
             {

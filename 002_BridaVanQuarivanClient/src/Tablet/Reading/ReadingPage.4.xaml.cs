@@ -82,6 +82,7 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
             DismissSpeedControlButton = this.FindByName<global::Xamarin.Forms.Grid>("DismissSpeedControlButton");
             SpeedControlDivider = this.FindByName<global::Xamarin.Forms.Grid>("SpeedControlDivider");
             SpeedSlider = this.FindByName<global::Xamarin.Forms.Slider>("SpeedSlider");
+            StartShadowButton = this.FindByName<global::Xamarin.Forms.Grid>("StartShadowButton");
             FontSizeControls = this.FindByName<global::Xamarin.Forms.Grid>("FontSizeControls");
             DismissFontSizeControlButton = this.FindByName<global::Xamarin.Forms.Grid>("DismissFontSizeControlButton");
             FontSizeControlDivider = this.FindByName<global::Xamarin.Forms.Grid>("FontSizeControlDivider");

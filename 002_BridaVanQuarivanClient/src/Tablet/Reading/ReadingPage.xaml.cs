@@ -150,6 +150,7 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
 
             var startShadowButtonTapGestureRecognizer = new TapGestureRecognizer();
             startShadowButtonTapGestureRecognizer.Tapped += StartShadowButton_Tapped;
+            StartShadowButton.GestureRecognizers.Add(startShadowButtonTapGestureRecognizer);
 
             var showShadowControlsButtonTapGestureRecognizer = new TapGestureRecognizer();
             showShadowControlsButtonTapGestureRecognizer.Tapped += ShowShadowControlsButton_Tapped;
@@ -228,6 +229,7 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
             ShowShadowControlsButton.GestureRecognizers.Clear();
             DismissShadowControlButton.GestureRecognizers.Clear();
             ShadowResetButton.GestureRecognizers.Clear();
+            StartShadowButton.GestureRecognizers.Clear();
             FontSizeButton.GestureRecognizers.Clear();
             SpeedButton.GestureRecognizers.Clear();
             DismissFontSizeControlButton.GestureRecognizers.Clear();
@@ -381,9 +383,12 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
             }
             else
             {
-                // Same course with the panel closed: reopen it and refresh from the network.
+                // Same course with the panel closed: reopen it and refresh from the network. The
+                // stored chapters and download records are read again first, since DownloadChapters
+                // compares against them and hands back those records.
                 ShowNavigationSection();
                 Busy = true;
+                _curriculaService.GetChapters(_course);
                 DownloadChapters();
             }
         }
