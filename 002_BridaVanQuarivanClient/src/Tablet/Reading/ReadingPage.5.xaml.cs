@@ -19,7 +19,6 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
         {
             InitializeComponent();
 
-            _text = Text.Instance;
             _curriculaService = new CurriculaService();
 
             NavigationPage.SetHasNavigationBar(this, false);

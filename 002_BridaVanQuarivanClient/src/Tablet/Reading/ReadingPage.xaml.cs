@@ -31,7 +31,8 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
         private ReadingService _readingService;
         private CurriculaService _curriculaService;
         private TaughtIn _taughtIn;
-        private IText _text;
+        // Read on each use: Text.Set replaces the instance when the language of instruction changes.
+        private IText _text => Text.Instance;
 
         private List<Word> _words;
         private List<Illustration> _pictures;
@@ -508,6 +509,9 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
                     {
                         return;
                     }
+
+                    // Cleared as on the other paths, so the flags take taps again after the alert.
+                    Busy = false;
 
                     Device.BeginInvokeOnMainThread(async () =>
                     {
