@@ -31,7 +31,8 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
         private ReadingService _readingService;
         private CurriculaService _curriculaService;
         private TaughtIn _taughtIn;
-        private IText _text;
+        // Read on each use: Text.Set replaces the instance when the language of instruction changes.
+        private IText _text => Text.Instance;
 
         private List<Word> _words;
         private List<Illustration> _pictures;
@@ -150,6 +151,7 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
 
             var startShadowButtonTapGestureRecognizer = new TapGestureRecognizer();
             startShadowButtonTapGestureRecognizer.Tapped += StartShadowButton_Tapped;
+            StartShadowButton.GestureRecognizers.Add(startShadowButtonTapGestureRecognizer);
 
             var showShadowControlsButtonTapGestureRecognizer = new TapGestureRecognizer();
             showShadowControlsButtonTapGestureRecognizer.Tapped += ShowShadowControlsButton_Tapped;
@@ -228,6 +230,7 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
             ShowShadowControlsButton.GestureRecognizers.Clear();
             DismissShadowControlButton.GestureRecognizers.Clear();
             ShadowResetButton.GestureRecognizers.Clear();
+            StartShadowButton.GestureRecognizers.Clear();
             FontSizeButton.GestureRecognizers.Clear();
             SpeedButton.GestureRecognizers.Clear();
             DismissFontSizeControlButton.GestureRecognizers.Clear();
@@ -381,9 +384,12 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
             }
             else
             {
-                // Same course with the panel closed: reopen it and refresh from the network.
+                // Same course with the panel closed: reopen it and refresh from the network. The
+                // stored chapters and download records are read again first, since DownloadChapters
+                // compares against them and hands back those records.
                 ShowNavigationSection();
                 Busy = true;
+                _curriculaService.GetChapters(_course);
                 DownloadChapters();
             }
         }
@@ -503,6 +509,9 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
                     {
                         return;
                     }
+
+                    // Cleared as on the other paths, so the flags take taps again after the alert.
+                    Busy = false;
 
                     Device.BeginInvokeOnMainThread(async () =>
                     {
