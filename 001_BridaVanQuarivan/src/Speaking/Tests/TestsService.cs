@@ -21,7 +21,7 @@ namespace BridaVan.Quarivan.Speaking.Tests
     /// Runs one spoken test: loads questions and answers, drives playback through question windows,
     /// checks spoken answers and records results per question.
     /// </summary>
-    public class TestsService
+    public class TestsService : ISpeechRecognitionParent
     {
         private readonly SpeakingChapter _chapter;
         private readonly Course _course;
@@ -31,6 +31,7 @@ namespace BridaVan.Quarivan.Speaking.Tests
         private readonly ISpeechRecognition _deviceSpeechRecognition;
         private readonly ISoundPlayer _soundPlayer;
         private readonly DevicePlayer _devicePlayer;
+        private readonly ISpeechRecognitionParent _speechRecognitionParent;
         private Question _question;
         private List<Answer> _answers;
 
@@ -52,10 +53,12 @@ namespace BridaVan.Quarivan.Speaking.Tests
         public TestsService(ISpeechRecognitionParent speechRecognitionParent, IDevicePlayerClient devicePlayerClient, Course course, SpeakingChapter chapter, Test test) : this(course, chapter)
         {            
             _test = test;
+            _speechRecognitionParent = speechRecognitionParent;
             _devicePlayer = new DevicePlayer(devicePlayerClient, chapter, test);
             _deviceSpeechRecognition = DependencyService.Get<ISpeechRecognition>(DependencyFetchTarget.NewInstance);
             _soundPlayer = DependencyService.Get<ISoundPlayer>(DependencyFetchTarget.NewInstance);
-            _deviceSpeechRecognition.SetParent(speechRecognitionParent);
+            // The results come here first, so the listening state ends before the page sees them.
+            _deviceSpeechRecognition.SetParent(this);
         }
 
         /// <summary>
@@ -213,7 +216,7 @@ namespace BridaVan.Quarivan.Speaking.Tests
             {
                 return new ExecuteResponse
                 {
-                    IsBuffering = false
+                    IsBuffering = _devicePlayer.IsBuffering
                 };
             }
             if (_question == null)
@@ -234,7 +237,11 @@ namespace BridaVan.Quarivan.Speaking.Tests
                     // way is not caught later.
                     if (currentTime <= _question.StopsAt.Add(TimeSpan.FromMilliseconds(200)))
                     {
-                        State = TestState.IsWaitingOnAnswer;
+                        // A recording started before the stop mark keeps the listening state.
+                        if (State != TestState.IsListeningToAnswer)
+                        {
+                            State = TestState.IsWaitingOnAnswer;
+                        }
                         _devicePlayer.Pause();
                     }
                 }
@@ -257,12 +264,37 @@ namespace BridaVan.Quarivan.Speaking.Tests
 
         public void EndRecording()
         {
+            OnEndListening();
             _deviceSpeechRecognition.EndRecording();
         }
 
         public void OnListenToAnswer()
         {
+            State = TestState.IsListeningToAnswer;
             _deviceSpeechRecognition.Record("en-US", "Habla en inglés");
+        }
+
+        void ISpeechRecognitionParent.OnSpeechRecognitionCompleted(string phrase)
+        {
+            OnEndListening();
+            _speechRecognitionParent.OnSpeechRecognitionCompleted(phrase);
+        }
+
+        void ISpeechRecognitionParent.OnSpeechRecognitionError()
+        {
+            OnEndListening();
+            _speechRecognitionParent.OnSpeechRecognitionError();
+        }
+
+        /// <summary>
+        /// Back to waiting on the answer once the recogniser stops listening.
+        /// </summary>
+        private void OnEndListening()
+        {
+            if (State == TestState.IsListeningToAnswer)
+            {
+                State = TestState.IsWaitingOnAnswer;
+            }
         }
         
         /// <summary>

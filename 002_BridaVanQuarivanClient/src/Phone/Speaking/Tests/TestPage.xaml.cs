@@ -129,6 +129,7 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
                             ex.TrackError("Test", test);
                             await DisplayAlert(App.Name, _text.UnexpectedError, _text.Okay);
                         }
+                        OnExit();
                         await Navigation.PopAsync();
                     });
                 }
@@ -142,14 +143,15 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
         }
 
         /// <summary>
-        /// Stops the timer loop on its next tick and ends the service. Exceptions are swallowed so
-        /// leaving the page never throws.
+        /// Stops the timer loop on its next tick, ends the service and lets the screen sleep again.
+        /// Exceptions are swallowed so leaving the page never throws.
         /// </summary>
         private void OnExit()
         {
             try
             {
                 _isActivePage = false;
+                DeviceDisplay.KeepScreenOn = false;
                 _service.OnEnd();
             }
             catch (Exception)
@@ -188,8 +190,7 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
             var exit = await DisplayAlert(App.Name, _text.Finished, _text.Yes, "No");
             if (!exit)
             {
-                _isActivePage = false;
-                _service.OnEnd();
+                OnExit();
                 await Navigation.PopAsync();
                 return;
             }
@@ -378,6 +379,11 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
 
         public async void OnSpeechRecognitionError()
         {
+            // Leaving the page ends the recording, which must not alert on the page below.
+            if (!_isActivePage)
+            {
+                return;
+            }
             await DisplayAlert(App.Name, _text.SpeechRecognitionFailed, _text.Okay);
         }
 
@@ -398,7 +404,7 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
 
             if (correct > 0)
             {
-                var p1 = correct / total * 100M;
+                var p1 = Math.Round(correct / total * 100M);
                 if (p1 < 10)
                 {
                     imagePassedPercent = "00";
@@ -411,14 +417,14 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
                 {
                     imagePassedPercent = "";
                 }
-                // Convert.ToInt16 rounds the decimal to the nearest whole number, with halves
-                // rounded to even.
+                // The percent is rounded first (halves to even), so the padding fits its digits:
+                // 2 of 21 (9.5 %) gives "010".
                 imagePassedPercent += Convert.ToInt16(p1).ToString();
             }
 
             if (failed > 0)
             {
-                var p2 = failed / total * 100M;
+                var p2 = Math.Round(failed / total * 100M);
                 if (p2 < 10)
                 {
                     imageFailedPercent = "00";
