@@ -23,7 +23,7 @@ namespace Microsoft.AppCenter.Crashes
     {
         public static void TrackError(Exception exception, IDictionary<string, string> properties = null)
         {
-            var line = $"[crash] {exception?.GetType().FullName}: {exception?.Message}";
+            var line = $"[crash report] {exception?.GetType().FullName}: {exception?.Message}";
             if (properties != null && properties.Count > 0)
                 line += " {" + string.Join(", ", properties.Select(x => $"{x.Key}={x.Value}")) + "}";
             ReportLine.Write(line);
