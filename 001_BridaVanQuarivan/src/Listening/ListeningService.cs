@@ -125,10 +125,11 @@ namespace BridaVan.Quarivan.Listening
         {
             _sentences = _listeningRepository.GetSentences(_chapter.Id);
             var chapter = _listeningRepository.GetListeningChapter(_chapter.Id);
-            if (!_sentences.Any())
+            if (!_sentences.Any() || chapter == null)
             {
                 // The sentences could have been deleted if previous device storage is erased
                 // Since there is a DELETE feature, the user may accidently delete and need to service us again
+                // Delete removes only the chapter row, so a missing row is fetched the same way.
                 var response = await _listeningServer.GetListening(_chapter.Id, 0);
                 _sentences = response.Sentences;
                 // Server sentences are not written to the database here, only held in memory for

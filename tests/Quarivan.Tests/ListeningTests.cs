@@ -1,0 +1,161 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using MediaManager;
+using PhoneHost;
+using Xunit;
+
+namespace Quarivan.Tests
+{
+    /// <summary>
+    /// The listening exercise of chapter 1 "Villa" (5 sentences), through the phone host.
+    /// </summary>
+    public class ListeningTests
+    {
+        static readonly string[] Answers = { "Hello, Marcus!", "Where is the house?", "The house is on the hill.", "Do you have water?", "Thank you." };
+        const string NotDone = "FontAwesome \"\uF111\"", Passed = "FontAwesome \"\uF058\"", Failed = "FontAwesome \"\uF057\"";
+
+        /// <summary>The screen once it shows what is waited for, or after 5 seconds.</summary>
+        static string WaitFor(Host phone, System.Func<string, bool> shown)
+        {
+            var screen = phone.Execute("screen");
+            for (var i = 0; i < 20 && !shown(screen); i++)
+            {
+                phone.Execute("wait 0.25");
+                screen = phone.Execute("screen");
+            }
+            return screen;
+        }
+
+        static void OpenChapters(Host phone)
+        {
+            TestData.OpenChapters(phone);
+            WaitFor(phone, s => s.Contains("01 Villa"));
+        }
+
+        static string OpenListening(Host phone)
+        {
+            phone.Execute("tap ChaptersListView#0 ListeningButton");
+            return WaitFor(phone, s => s.Contains("Total 5") || s.Contains("\nalert "));
+        }
+
+        static int Count(string screen, string text) => Regex.Matches(screen, Regex.Escape(text)).Count;
+
+        [Fact]
+        public async Task OpeningTheExerciseShowsACardForEachSentence()
+        {
+            await using var server = await TestData.StartServer();
+            using var phone = TestData.StartPhone();
+            OpenChapters(phone);
+
+            var screen = OpenListening(phone);
+
+            Assert.Contains("ListeningPage \"Villa\"", screen);
+            Assert.Contains("ScoreLabel \"Correct 0   Wrong 0   Total 5\"", screen);
+            Assert.Equal(3, Count(screen, "Label \"Julia\""));
+            Assert.Equal(2, Count(screen, "Label \"Marcus\""));
+            Assert.Equal(3, Count(screen, "Images.julia.png\n"));
+            Assert.Equal(5, Count(screen, NotDone));
+        }
+
+        [Fact]
+        public async Task ARightAndAWrongChoiceChangeTheScoreAndPlayTheSounds()
+        {
+            await using var server = await TestData.StartServer();
+            using var phone = TestData.StartPhone();
+            OpenChapters(phone);
+            OpenListening(phone);
+
+            phone.Execute("pick SentencesListView 0");
+            phone.Execute("wait 1");
+            Assert.True(CrossMediaManager.Current.IsPlaying());
+            var screen = phone.Execute("screen");
+            Assert.Contains("TranslateLabel \"Translate Julia into English\"", screen);
+            Assert.Equal(4, Regex.Matches(screen, "AnswerLabel\\d \"").Count);
+            // The sentence ends at 3.5 s of the audio, where the page has it paused.
+            phone.Execute("wait 2");
+            Assert.False(CrossMediaManager.Current.IsPlaying());
+            Assert.InRange(CrossMediaManager.Current.Position.TotalSeconds, 3, 4);
+
+            Assert.Contains("[sound] right", phone.Execute("tap " + Answers[0]));
+            // The next sentence (Marcus) is asked at once; a choice other than its answer is wrong.
+            screen = phone.Execute("screen");
+            Assert.Contains("Translate Marcus into English", screen);
+            var wrong = Regex.Matches(screen, "AnswerLabel\\d \"([^\"]*)\"").Select(m => m.Groups[1].Value).First(a => a != Answers[1]);
+            Assert.Contains("[sound] wrong", phone.Execute("tap " + wrong));
+
+            screen = phone.Execute("screen");
+            Assert.Contains("ScoreLabel \"Correct 1   Wrong 1   Total 5\"", screen);
+            Assert.Equal(1, Count(screen, Passed));
+            Assert.Equal(1, Count(screen, Failed));
+        }
+
+        [Fact]
+        public async Task ResultsSurviveReopeningAndStartOverClearsThem()
+        {
+            await using var server = await TestData.StartServer();
+            using var phone = TestData.StartPhone();
+            OpenChapters(phone);
+            OpenListening(phone);
+
+            phone.Execute("pick SentencesListView 0");
+            foreach (var answer in Answers)
+            {
+                phone.Execute("tap " + answer);
+            }
+            phone.Execute("wait 0.5");
+            var screen = phone.Execute("screen");
+            Assert.Contains("ScoreLabel \"Correct 5   Wrong 0   Total 5\"", screen);
+            Assert.Contains("FinishedLabel", screen);
+            Assert.Contains("ReviewLabel \"Leave us a review\"", screen);
+            Assert.Contains("[store] review requested", phone.Execute("tap YesReviewButton"));
+
+            phone.Execute("back");
+            Assert.False(CrossMediaManager.Current.IsPlaying());
+            screen = OpenListening(phone);
+            Assert.Contains("ScoreLabel \"Correct 5   Wrong 0   Total 5\"", screen);
+            Assert.Equal(5, Count(screen, Passed));
+            Assert.DoesNotContain("ReviewLabel", screen);
+
+            phone.Execute("tap StartOverButton");
+            phone.Execute("back");
+            screen = OpenListening(phone);
+            Assert.Contains("ScoreLabel \"Correct 0   Wrong 0   Total 5\"", screen);
+            Assert.Equal(5, Count(screen, NotDone));
+            Assert.DoesNotContain("FinishedLabel", screen);
+        }
+
+        [Fact]
+        public async Task TheExerciseOpensAfterItsChapterWasDeleted()
+        {
+            await using var server = await TestData.StartServer();
+            using var phone = TestData.StartPhone();
+            OpenChapters(phone);
+            phone.Execute("tap ChaptersListView#0 DownloadButton");
+            WaitFor(phone, s => !s.Contains("ActivityIndicator running"));
+            phone.Execute("tap ChaptersListView#0 DownloadButton");
+            phone.Execute("answer Yes");
+
+            var screen = OpenListening(phone);
+
+            Assert.DoesNotContain("alert", screen);
+            Assert.Equal(5, Count(screen, NotDone));
+            Assert.DoesNotContain("[crash]", phone.Log);
+        }
+
+        [Fact]
+        public async Task AFailedLoadShowsTheErrorAndGoesBack()
+        {
+            var server = await TestData.StartServer();
+            using var phone = TestData.StartPhone();
+            OpenChapters(phone);
+            await server.DisposeAsync();
+
+            var screen = OpenListening(phone);
+            Assert.Contains("alert \"Quarivan\" \"The application has encountered an unknown error.", screen);
+
+            phone.Execute("answer Okay");
+            Assert.Contains("page ChaptersPage", phone.Execute("screen"));
+        }
+    }
+}
