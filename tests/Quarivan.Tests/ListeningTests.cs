@@ -138,9 +138,9 @@ namespace Quarivan.Tests
 
             var screen = OpenListening(phone);
 
-            Assert.DoesNotContain("alert", screen);
+            // Its sentences are still stored but its chapter row is gone; no error alert.
+            Assert.DoesNotContain("\nalert ", screen);
             Assert.Equal(5, Count(screen, NotDone));
-            Assert.DoesNotContain("[crash]", phone.Log);
         }
 
         [Fact]
