@@ -117,9 +117,19 @@ namespace MediaManager
 
     public static class CrossMediaManager
     {
-        static readonly Lazy<IMediaManager> _current = new Lazy<IMediaManager>(() => new DeviceMediaPlayer());
+        static IMediaManager _current = new DeviceMediaPlayer();
 
-        public static IMediaManager Current => _current.Value;
+        public static IMediaManager Current => _current;
+
+        /// <summary>
+        /// Switches the player off and gives the next app a new one, as a new app process has (for
+        /// the phone host).
+        /// </summary>
+        public static void Reset()
+        {
+            _current.Dispose();
+            _current = new DeviceMediaPlayer();
+        }
     }
 
     public static class MediaManagerExtensions

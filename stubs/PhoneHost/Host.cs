@@ -103,6 +103,7 @@ namespace PhoneHost
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
             MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
             Loop.Stop();
+            MediaManager.CrossMediaManager.Reset();
             Console.SetOut(_console);
         }
 

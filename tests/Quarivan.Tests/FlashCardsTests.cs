@@ -22,24 +22,13 @@ namespace Quarivan.Tests
             return phone.Log.Substring(mark);
         }
 
-        private static string ScreenWith(Host phone, string text)
-        {
-            var screen = phone.Execute("screen");
-            for (var i = 0; i < 30 && !screen.Contains(text); i++)
-            {
-                phone.Execute("wait 0.2");
-                screen = phone.Execute("screen");
-            }
-            return screen;
-        }
-
         private static Host OpenDecks()
         {
             var phone = TestData.StartPhone();
             TestData.OpenChapters(phone);
-            ScreenWith(phone, "Aqua");
+            Screen.WaitFor(phone, "Aqua");
             phone.Execute("tap ChaptersListView#1 SpeakingButton");
-            ScreenWith(phone, "\"Flashcards 02\"");
+            Screen.WaitFor(phone, "\"Flashcards 02\"");
             return phone;
         }
 
@@ -50,15 +39,8 @@ namespace Quarivan.Tests
             phone.Execute($"pick DecksListView {row}");
             if (phone.Execute("screen").Contains("PermissionsGrid"))
                 phone.Execute("tap Accept");
-            ScreenWith(phone, "RecordButton");
+            Screen.WaitFor(phone, "RecordButton");
             return phone.Log.Substring(mark);
-        }
-
-        private static string Row(string screen, int row)
-        {
-            var start = screen.IndexOf($"#{row} ");
-            var end = screen.IndexOf($"#{row + 1} ", start);
-            return end < 0 ? screen.Substring(start) : screen.Substring(start, end - start);
         }
 
         [Fact]
@@ -69,8 +51,8 @@ namespace Quarivan.Tests
 
             var screen = phone.Execute("screen");
             Assert.True(screen.IndexOf("\"Flashcards 01\"") < screen.IndexOf("\"Flashcards 02\""));
-            Assert.Contains(Closed, Row(screen, 0));
-            Assert.Contains(Closed, Row(screen, 1));
+            Assert.Contains(Closed, Screen.Row(screen, 0));
+            Assert.Contains(Closed, Screen.Row(screen, 1));
 
             OpenDeck(phone, 0);
             phone.Execute("back");
@@ -79,9 +61,9 @@ namespace Quarivan.Tests
             phone.Execute("back");
             phone.Execute("tap ChaptersListView#1 SpeakingButton");
 
-            screen = ScreenWith(phone, "\"Flashcards 02\"");
-            Assert.Contains(Opened, Row(screen, 0));
-            Assert.Contains(Bookmark, Row(screen, 1));
+            screen = Screen.WaitFor(phone, "\"Flashcards 02\"");
+            Assert.Contains(Opened, Screen.Row(screen, 0));
+            Assert.Contains(Bookmark, Screen.Row(screen, 1));
         }
 
         [Fact]
@@ -100,7 +82,7 @@ namespace Quarivan.Tests
 
             Assert.Contains("[page] FlashCardsPage \"Aqua\"", OpenDeck(phone, 1));
             phone.Execute("back");
-            Assert.Contains(Bookmark, Row(phone.Execute("screen"), 1));
+            Assert.Contains(Bookmark, Screen.Row(phone.Execute("screen"), 1));
         }
 
         [Fact]
@@ -118,7 +100,7 @@ namespace Quarivan.Tests
             Assert.Contains("RecordStopButton", phone.Execute("screen"));
             phone.Execute("wait 0.3");
             phone.Execute("tap RecordStopButton");
-            Assert.Contains("PauseButton", ScreenWith(phone, "PauseButton"));
+            Assert.Contains("PauseButton", Screen.WaitFor(phone, "PauseButton"));
             var log = WaitFor(phone, mark, "[speech en-US] wine");
             var replay = log.IndexOf("[secondary] playing recording-");
             Assert.True(replay > 0 && replay < log.IndexOf("[speech en-US] wine"));
@@ -167,14 +149,14 @@ namespace Quarivan.Tests
             OpenDeck(phone, 0);
             phone.Execute("tap NextButton");
             phone.Execute("tap PlayButton");
-            ScreenWith(phone, "ReviewLabel");
+            Screen.WaitFor(phone, "ReviewLabel");
             Assert.Contains("[store] review requested", phone.Execute("tap YesReviewButton"));
             phone.Execute("back");
 
             OpenDeck(phone, 0);
             phone.Execute("tap NextButton");
             phone.Execute("tap PlayButton");
-            ScreenWith(phone, "ShareLabel");
+            Screen.WaitFor(phone, "ShareLabel");
             Assert.Contains("[share]", phone.Execute("tap YesShareButton"));
         }
 
@@ -193,7 +175,7 @@ namespace Quarivan.Tests
             phone.Execute("tap Accept");
             Assert.Contains("[alert]", WaitFor(phone, mark, "[alert]"));
             phone.Execute("answer Okay");
-            Assert.Contains("page DecksPage", ScreenWith(phone, "page DecksPage"));
+            Assert.Contains("page DecksPage", Screen.WaitFor(phone, "page DecksPage"));
         }
     }
 }

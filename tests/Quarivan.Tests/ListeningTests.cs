@@ -15,28 +15,10 @@ namespace Quarivan.Tests
         static readonly string[] Answers = { "Hello, Marcus!", "Where is the house?", "The house is on the hill.", "Do you have water?", "Thank you." };
         const string NotDone = "FontAwesome \"\uF111\"", Passed = "FontAwesome \"\uF058\"", Failed = "FontAwesome \"\uF057\"";
 
-        /// <summary>The screen once it shows what is waited for, or after 5 seconds.</summary>
-        static string WaitFor(Host phone, System.Func<string, bool> shown)
-        {
-            var screen = phone.Execute("screen");
-            for (var i = 0; i < 20 && !shown(screen); i++)
-            {
-                phone.Execute("wait 0.25");
-                screen = phone.Execute("screen");
-            }
-            return screen;
-        }
-
-        static void OpenChapters(Host phone)
-        {
-            TestData.OpenChapters(phone);
-            WaitFor(phone, s => s.Contains("01 Villa"));
-        }
-
         static string OpenListening(Host phone)
         {
             phone.Execute("tap ChaptersListView#0 ListeningButton");
-            return WaitFor(phone, s => s.Contains("Total 5") || s.Contains("\nalert "));
+            return Screen.WaitFor(phone, s => s.Contains("Total 5") || s.Contains("\nalert "));
         }
 
         static int Count(string screen, string text) => Regex.Matches(screen, Regex.Escape(text)).Count;
@@ -46,7 +28,7 @@ namespace Quarivan.Tests
         {
             await using var server = await TestData.StartServer();
             using var phone = TestData.StartPhone();
-            OpenChapters(phone);
+            TestData.OpenChapters(phone);
 
             var screen = OpenListening(phone);
 
@@ -63,7 +45,7 @@ namespace Quarivan.Tests
         {
             await using var server = await TestData.StartServer();
             using var phone = TestData.StartPhone();
-            OpenChapters(phone);
+            TestData.OpenChapters(phone);
             OpenListening(phone);
 
             phone.Execute("pick SentencesListView 0");
@@ -95,7 +77,7 @@ namespace Quarivan.Tests
         {
             await using var server = await TestData.StartServer();
             using var phone = TestData.StartPhone();
-            OpenChapters(phone);
+            TestData.OpenChapters(phone);
             OpenListening(phone);
 
             phone.Execute("pick SentencesListView 0");
@@ -130,9 +112,9 @@ namespace Quarivan.Tests
         {
             await using var server = await TestData.StartServer();
             using var phone = TestData.StartPhone();
-            OpenChapters(phone);
+            TestData.OpenChapters(phone);
             phone.Execute("tap ChaptersListView#0 DownloadButton");
-            WaitFor(phone, s => !s.Contains("ActivityIndicator running"));
+            Screen.WaitFor(phone, s => !s.Contains("ActivityIndicator running"));
             phone.Execute("tap ChaptersListView#0 DownloadButton");
             phone.Execute("answer Yes");
 
@@ -148,7 +130,7 @@ namespace Quarivan.Tests
         {
             var server = await TestData.StartServer();
             using var phone = TestData.StartPhone();
-            OpenChapters(phone);
+            TestData.OpenChapters(phone);
             await server.DisposeAsync();
 
             var screen = OpenListening(phone);

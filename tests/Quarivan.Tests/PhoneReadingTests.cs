@@ -40,7 +40,7 @@ namespace Quarivan.Tests
             var server = await TestData.StartServer();
             using var phone = TestData.StartPhone();
             TestData.OpenChapters(phone);
-            WaitFor(phone, "#0 ");
+            Screen.WaitFor(phone, "#0 ");
             await server.DisposeAsync();
 
             phone.Execute("tap ChaptersListView#0 ReadingButton");
@@ -249,19 +249,10 @@ namespace Quarivan.Tests
         {
             var phone = TestData.StartPhone();
             TestData.OpenChapters(phone);
-            WaitFor(phone, "#0 ");
+            Screen.WaitFor(phone, "#0 ");
             phone.Execute("tap ChaptersListView#0 ReadingButton");
-            WaitFor(phone, "Grid PlayButton");
+            Screen.WaitFor(phone, "Grid PlayButton");
             return phone;
-        }
-
-        /// <summary>
-        /// Lets time pass until the screen shows the text, for at most 5 s.
-        /// </summary>
-        private static void WaitFor(Host phone, string text)
-        {
-            for (var i = 0; i < 20 && !phone.Execute("screen").Contains(text); i++)
-                phone.Execute("wait 0.25");
         }
 
         /// <summary>

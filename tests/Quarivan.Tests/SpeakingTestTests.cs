@@ -21,28 +21,17 @@ namespace Quarivan.Tests
         /// </summary>
         static void OpenTest(Host phone)
         {
-            WaitFor(phone, "\"01 Villa\"");
+            Screen.WaitFor(phone, "\"01 Villa\"");
             phone.Execute("tap ChaptersListView#0 SpeakingButton");
             PickTest(phone);
         }
 
         static void PickTest(Host phone)
         {
-            WaitFor(phone, "\"Test 01\"");
+            Screen.WaitFor(phone, "\"Test 01\"");
             phone.Execute("pick LessonsListView 1");
-            WaitFor(phone, "TotalTotalLabel \"2\"");
+            Screen.WaitFor(phone, "TotalTotalLabel \"2\"");
             phone.Execute("wait 0.3");
-        }
-
-        /// <summary>
-        /// Lets time pass until the screen shows the text, for at most 10 s.
-        /// </summary>
-        static void WaitFor(Host phone, string text)
-        {
-            for (var i = 0; i < 100 && !phone.Execute("screen").Contains(text); i++)
-            {
-                phone.Execute("wait 0.1");
-            }
         }
 
         static Host StartTest()

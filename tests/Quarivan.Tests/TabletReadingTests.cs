@@ -40,7 +40,7 @@ namespace Quarivan.Tests
             using var tablet = TestData.StartPhone(tablet: true);
 
             tablet.Execute("tap RomanFlagButton");
-            var screen = WaitFor(tablet, "#1 ");
+            var screen = Screen.WaitFor(tablet, "#1 ");
             Assert.Contains("NavigationTitle \"Latin\"", screen);
             Assert.Contains("Label \"01 Villa\"", screen);
             Assert.Contains("Label \"02 Aqua\"", screen);
@@ -59,7 +59,7 @@ namespace Quarivan.Tests
             tablet.Execute("answer Yo hablo español");
 
             tablet.Execute("tap AmericanFlagButton");
-            WaitFor(tablet, "#0 ");
+            Screen.WaitFor(tablet, "#0 ");
             Assert.Contains("[alert] \"Quarivan\" \"Próximamente\"", tablet.Execute("pick ChapterListView 0"));
         }
 
@@ -77,7 +77,7 @@ namespace Quarivan.Tests
 
             tablet.Execute("tap RomanFlagButton");
             tablet.Execute("pick ChapterListView 1");
-            screen = WaitFor(tablet, "\"exspectat.\"");
+            screen = Screen.WaitFor(tablet, "\"exspectat.\"");
             Assert.Contains("Label \"Aqua\"\n        CachedImage source " + server.Url + "/media/reading/la-en-02.png (tap)\n        Label \"By", screen);
         }
 
@@ -120,7 +120,7 @@ namespace Quarivan.Tests
 
             tablet.Execute("tap SpeedButton");
             tablet.Execute("tap StartShadowButton");
-            var screen = WaitFor(tablet, "Grid Highlighter");
+            var screen = Screen.WaitFor(tablet, "Grid Highlighter");
             Assert.Contains("ShowShadowControlsButton", screen);
             Assert.Contains("Grid ShadowControls", screen);
             tablet.Execute("set ShadowSlider 2");
@@ -195,7 +195,7 @@ namespace Quarivan.Tests
             using var tablet = OpenStory(0, "amat.");
 
             tablet.Execute("tap RomanFlagButton");
-            WaitFor(tablet, "DownloadButton");
+            Screen.WaitFor(tablet, "DownloadButton");
             var asked = tablet.Execute("tap ChapterListView#0 DownloadButton");
             Assert.Contains("[alert] \"Quarivan\" \"Are you sure you want to delete the files for Villa?\"", asked);
             tablet.Execute("answer Yes");
@@ -278,7 +278,7 @@ namespace Quarivan.Tests
             using var tablet = TestData.StartPhone(tablet: true);
 
             tablet.Execute("tap RomanFlagButton");
-            WaitFor(tablet, "alert ");
+            Screen.WaitFor(tablet, "alert ");
             Assert.Contains("[alert] \"Quarivan\" \"The application has encountered an unknown error.", tablet.Log);
             tablet.Execute("answer Okay");
 
@@ -288,26 +288,14 @@ namespace Quarivan.Tests
 
         #region Helpers
 
-        /// <summary>The screen once it shows the text, or after ten seconds.</summary>
-        static string WaitFor(Host tablet, string text)
-        {
-            var screen = tablet.Execute("screen");
-            for (var i = 0; i < 40 && !screen.Contains(text); i++)
-            {
-                tablet.Execute("wait 0.25");
-                screen = tablet.Execute("screen");
-            }
-            return screen;
-        }
-
         /// <summary>Starts the tablet and opens a Latin chapter until its last word shows.</summary>
         static Host OpenStory(int row, string lastWord)
         {
             var tablet = TestData.StartPhone(tablet: true);
             tablet.Execute("tap RomanFlagButton");
-            WaitFor(tablet, "#1 ");
+            Screen.WaitFor(tablet, "#1 ");
             tablet.Execute($"pick ChapterListView {row}");
-            WaitFor(tablet, $"TargetLabel \"{lastWord}\"");
+            Screen.WaitFor(tablet, $"TargetLabel \"{lastWord}\"");
             tablet.Execute("wait 0.5");
             return tablet;
         }
@@ -318,7 +306,7 @@ namespace Quarivan.Tests
             tablet.Execute("tap amat.");
             tablet.Execute("wait 1.5");
             tablet.Execute("tap PlayButton");
-            return WaitFor(tablet, prompt);
+            return Screen.WaitFor(tablet, prompt);
         }
 
         #endregion

@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading.Tasks;
 using ContentServer;
 using PhoneHost;
+using Xamarin.Forms;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -51,7 +52,36 @@ namespace Quarivan.Tests
         {
             phone.Execute("tap " + language);
             phone.Execute("tap " + course);
-            phone.Execute("wait 1");
+            Screen.WaitFor(phone, s => s.Contains("#0 ") || s.Contains("\nalert "));
         }
+    }
+
+    /// <summary>Reading the phone's screen while the app works on its own.</summary>
+    public static class Screen
+    {
+        /// <summary>Shows the screen every 0.2 s until it holds what is looked for (at most 10 s).</summary>
+        public static string WaitFor(Host phone, Func<string, bool> shows)
+        {
+            var screen = phone.Execute("screen");
+            for (var i = 0; i < 50 && !shows(screen); i++)
+            {
+                phone.Execute("wait 0.2");
+                screen = phone.Execute("screen");
+            }
+            return screen;
+        }
+
+        public static string WaitFor(Host phone, string text) => WaitFor(phone, s => s.Contains(text));
+
+        /// <summary>The lines of one list row.</summary>
+        public static string Row(string screen, int row)
+        {
+            var start = screen.IndexOf($"#{row} ");
+            if (start < 0) return "";
+            var end = screen.IndexOf($"#{row + 1} ", start);
+            return end < 0 ? screen.Substring(start) : screen.Substring(start, end - start);
+        }
+
+        public static Page Top(Host phone) => ((NavigationPage)phone.App.MainPage).CurrentPage;
     }
 }
