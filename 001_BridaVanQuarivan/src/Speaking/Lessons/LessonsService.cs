@@ -380,6 +380,11 @@ namespace BridaVan.Quarivan.Speaking.Lessons
 
         public void OnFinishedPlayingAudioFile()
         {
+            if (DidEndLesson)
+            {
+                return;
+            }
+
             if (_player.IsLastPhrase(_phrases))
             {
                 _client?.LectureEnded();
@@ -445,17 +450,25 @@ namespace BridaVan.Quarivan.Speaking.Lessons
         public void OnAgreedToRateApp()
         {
             var userSettings = _sharedRepository.GetUserSettings();
+            if (userSettings == null)
+            {
+                userSettings = new UserSettings();
+            }
+
             userSettings.RatedAppDateTime = DateTime.Now;
             _sharedRepository.Save(userSettings);
         }
 
         /// <summary>
-        /// Sets the flag first so recorder callbacks arriving afterwards do not restart playback.
+        /// Sets the flag first so recorder callbacks arriving afterwards do not restart playback,
+        /// then stops the recorder, the replay and the shared player before letting the player go.
         /// </summary>
         public void OnEnd()
         {
             DidEndLesson = true;
-            _player.OnEnd();
+            _recorder?.OnEnd();
+            _player?.Pause();
+            _player?.OnEnd();
         }
     }
 }

@@ -79,6 +79,15 @@ namespace BridaVan.Quarivan.Speaking.Lessons.Device
         }
 
         /// <summary>
+        /// Drops any recording and stops a replay, when the lesson is left.
+        /// </summary>
+        public void OnEnd()
+        {
+            Abort();
+            _player.Pause();
+        }
+
+        /// <summary>
         /// Media messaging is notified before recording starts.
         /// </summary>
         public void Record(Phrase phrase)
