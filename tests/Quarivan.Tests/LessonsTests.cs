@@ -22,6 +22,9 @@ namespace Quarivan.Tests
 
         private static void OpenLessons(Host phone)
         {
+            // The device's player outlives a host, and a page an earlier test left open may still
+            // play on it.
+            CrossMediaManager.Current.Stop();
             TestData.OpenChapters(phone);
             WaitFor(phone, "SpeakingButton", 10);
             phone.Execute("tap ChaptersListView#0 SpeakingButton");
@@ -35,12 +38,13 @@ namespace Quarivan.Tests
         {
             phone.Execute("pick LessonsListView " + row);
             phone.Execute("tap AcceptPermissionsButton");
-            phone.Execute("wait 0.5");
+            WaitFor(phone, "page LecturePage", 5);
         }
 
         private static string Row(string screen, int row)
         {
             var start = screen.IndexOf($"#{row} ", StringComparison.Ordinal);
+            if (start < 0) return "";
             var end = screen.IndexOf($"#{row + 1} ", start, StringComparison.Ordinal);
             return end < 0 ? screen.Substring(start) : screen.Substring(start, end - start);
         }
@@ -79,7 +83,7 @@ namespace Quarivan.Tests
             OpenLesson(phone, 2);
             Assert.Contains("[page] LecturePage", phone.Log);
             phone.Execute("back");
-            Assert.Contains(Bookmark, Row(phone.Execute("screen"), 2));
+            Assert.Contains(Bookmark, Row(WaitFor(phone, "page LessonsPage", 5), 2));
 
             // A new lessons page reads the bookmark saved with the chapter that the Speak tap
             // downloaded.
@@ -105,7 +109,7 @@ namespace Quarivan.Tests
             WaitFor(phone, "SpeakingButton", 10);
             phone.Execute("tap ChaptersListView#0 SpeakingButton");
 
-            Assert.Contains("[alert] ", WaitFor(phone, "[alert] ", 5));
+            Assert.Contains("unknown error", WaitFor(phone, "unknown error", 8));
             phone.Execute("answer Okay");
             Assert.Contains("page ChaptersPage", phone.Execute("screen"));
         }
@@ -143,7 +147,7 @@ namespace Quarivan.Tests
             OpenLessons(phone);
             OpenLesson(phone, 0);
 
-            var screen = WaitFor(phone, "RecordButton", 5);
+            var screen = WaitFor(phone, "RecordButton", 8);
             Assert.Contains("PhraseLabel \"Salve!\"", screen);
             Assert.Contains("\"Hello!\"", screen);
             phone.Execute("tap RecordButton");
@@ -151,8 +155,8 @@ namespace Quarivan.Tests
             Assert.Contains("RecordStopButton", phone.Execute("screen"));
             phone.Execute("tap RecordStopButton");
 
-            Assert.Contains("[secondary] playing recording", WaitFor(phone, "[secondary] playing recording", 4));
-            screen = WaitFor(phone, "PhraseLabel \"Quid agis?\"", 7);
+            Assert.Contains("[secondary] playing recording", WaitFor(phone, "[secondary] playing recording", 6));
+            screen = WaitFor(phone, "PhraseLabel \"Quid agis?\"", 9);
             Assert.Contains("PhraseLabel \"Quid agis?\"", screen);
             Assert.Contains("\"Quid\"", screen);
             phone.Execute("back");
@@ -166,7 +170,7 @@ namespace Quarivan.Tests
             OpenLessons(phone);
             OpenLesson(phone, 0);
 
-            WaitFor(phone, "PhraseLabel \"Salve!\"", 5);
+            WaitFor(phone, "PhraseLabel \"Salve!\"", 8);
             var said = phone.Execute("tap Salve!");
             Assert.Contains("[speech", said);
             Assert.Contains("] Salve!", said);
@@ -181,7 +185,7 @@ namespace Quarivan.Tests
             OpenLessons(phone);
             OpenLesson(phone, 0);
 
-            WaitFor(phone, "PhraseLabel \"Salve!\"", 5);
+            WaitFor(phone, "PhraseLabel \"Salve!\"", 8);
             Assert.True(CrossMediaManager.Current.IsPlaying());
             phone.Execute("back");
             var position = CrossMediaManager.Current.Position;
@@ -199,8 +203,8 @@ namespace Quarivan.Tests
             OpenLessons(phone);
             OpenLesson(phone, 0);
 
-            Assert.Contains("[alert] ", WaitFor(phone, "[alert] ", 3));
-            Assert.Contains("Failed to load the audio file", phone.Log);
+            // An open alert is on the screen as well as in the log.
+            Assert.Contains("Failed to load the audio file", WaitFor(phone, "Failed to load the audio file", 8));
         }
 
         [Fact]

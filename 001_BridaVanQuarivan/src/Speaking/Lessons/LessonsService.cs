@@ -467,7 +467,6 @@ namespace BridaVan.Quarivan.Speaking.Lessons
         {
             DidEndLesson = true;
             _recorder?.OnEnd();
-            _player?.Pause();
             _player?.OnEnd();
         }
     }

@@ -312,7 +312,13 @@ namespace BridaVan.Quarivan.Speaking.Lessons.Device
         {
             _mediaManager.MediaItemFinished -= MediaManagerOnMediaItemFinished;
             _mediaManager.MediaItemFailed -= MediaManagerOnMediaItemFailed;
-            _mediaManager.Dispose();
+            // Posted like Play, so it also stops a Play still waiting and an item still loading,
+            // which IsPlaying does not report.
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+            {
+                _mediaManager.Pause();
+                _mediaManager.Dispose();
+            });
         }
     }
 }
