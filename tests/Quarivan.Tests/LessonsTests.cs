@@ -22,9 +22,6 @@ namespace Quarivan.Tests
 
         private static void OpenLessons(Host phone)
         {
-            // The device's player outlives a host, and a page an earlier test left open may still
-            // play on it.
-            CrossMediaManager.Current.Stop();
             TestData.OpenChapters(phone);
             WaitFor(phone, "SpeakingButton", 10);
             phone.Execute("tap ChaptersListView#0 SpeakingButton");
@@ -39,14 +36,6 @@ namespace Quarivan.Tests
             phone.Execute("pick LessonsListView " + row);
             phone.Execute("tap AcceptPermissionsButton");
             WaitFor(phone, "page LecturePage", 5);
-        }
-
-        private static string Row(string screen, int row)
-        {
-            var start = screen.IndexOf($"#{row} ", StringComparison.Ordinal);
-            if (start < 0) return "";
-            var end = screen.IndexOf($"#{row + 1} ", start, StringComparison.Ordinal);
-            return end < 0 ? screen.Substring(start) : screen.Substring(start, end - start);
         }
 
         /// <summary>
@@ -76,14 +65,14 @@ namespace Quarivan.Tests
             var order = new[] { "\"Lesson 01\"", "\"Test 01\"", "\"Lesson 02\"", "\"Test 02\"" };
             for (var i = 0; i < order.Length; i++)
             {
-                Assert.Contains(order[i], Row(screen, i));
+                Assert.Contains(order[i], Screen.Row(screen, i));
             }
             Assert.DoesNotContain(Bookmark, screen);
 
             OpenLesson(phone, 2);
             Assert.Contains("[page] LecturePage", phone.Log);
             phone.Execute("back");
-            Assert.Contains(Bookmark, Row(WaitFor(phone, "page LessonsPage", 5), 2));
+            Assert.Contains(Bookmark, Screen.Row(WaitFor(phone, "page LessonsPage", 5), 2));
 
             // A new lessons page reads the bookmark saved with the chapter that the Speak tap
             // downloaded.
@@ -95,8 +84,8 @@ namespace Quarivan.Tests
             phone.Execute("back");
             phone.Execute("tap ChaptersListView#0 SpeakingButton");
             screen = WaitFor(phone, "\"Test 02\"", 10);
-            Assert.Contains(Bookmark, Row(screen, 2));
-            Assert.DoesNotContain(Bookmark, Row(screen, 0));
+            Assert.Contains(Bookmark, Screen.Row(screen, 2));
+            Assert.DoesNotContain(Bookmark, Screen.Row(screen, 0));
         }
 
         [Fact]

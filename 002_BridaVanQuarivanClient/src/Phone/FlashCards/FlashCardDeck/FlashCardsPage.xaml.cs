@@ -294,7 +294,7 @@ namespace BridaVan.Quarivan.Client.Phone.FlashCards.FlashCardDeck
                 await Share.RequestAsync(new ShareTextRequest
                 {
                     Uri = _course.TaughtIn == TaughtIn.English ? App.EnglishShareLink : App.SpanishShareLink,
-                    Title = _text.ShareLinkTitle
+                    Title = _text.ShareLinkTitle.Replace("~", _course.Title)
                 });
 
                 await ShareGrid.FadeTo(0, 250);

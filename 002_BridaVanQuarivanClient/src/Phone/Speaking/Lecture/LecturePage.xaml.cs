@@ -258,7 +258,7 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Lecture
                 await Share.RequestAsync(new ShareTextRequest
                 {
                     Uri = link,
-                    Title = _text.ShareLinkTitle
+                    Title = _text.ShareLinkTitle.Replace("~", _course.Title)
                 });
 
                 await ShareGrid.FadeTo(0, 250);
