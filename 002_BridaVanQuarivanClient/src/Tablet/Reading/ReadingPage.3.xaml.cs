@@ -224,7 +224,7 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
             {
                 // The raw text box values are sent to the server; the local copy and the image are
                 // updated after the success alert.
-                new ManagementService().UpdateTabletIllustration(_selectedIllustration.ID, IllustrationIndexTextBox.Text, IllustrationTabletTextBox.Text, IllustrationTabletWidthTextBox.Text, IllustrationTabletHeightTextBox.Text);
+                await new ManagementService().UpdateTabletIllustration(_selectedIllustration.ID, IllustrationIndexTextBox.Text, IllustrationTabletTextBox.Text, IllustrationTabletWidthTextBox.Text, IllustrationTabletHeightTextBox.Text);
                 await DisplayAlert(App.Name, "Success", _text.Okay);
 
                 _selectedIllustration.Tablet_Width = Convert.ToDouble(IllustrationTabletWidthTextBox.Text);
@@ -241,7 +241,7 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
         {
             try
             {
-                new ManagementService().UpdateWindowsIllustration(_selectedIllustration.ID, IllustrationIndexTextBox.Text, IllustrationWindowsTextBox.Text, IllustrationWindowsWidthTextBox.Text, IllustrationWindowsHeightTextBox.Text);
+                await new ManagementService().UpdateWindowsIllustration(_selectedIllustration.ID, IllustrationIndexTextBox.Text, IllustrationWindowsTextBox.Text, IllustrationWindowsWidthTextBox.Text, IllustrationWindowsHeightTextBox.Text);
                 await DisplayAlert(App.Name, "Success", _text.Okay);
 
                 _selectedIllustration.Windows_Width = Convert.ToDouble(IllustrationWindowsWidthTextBox.Text);
@@ -258,7 +258,7 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
         {
             try
             {
-                new ManagementService().UpdateMacIllustration(_selectedIllustration.ID, IllustrationIndexTextBox.Text, IllustrationMacTextBox.Text, IllustrationMacWidthTextBox.Text, IllustrationMacHeightTextBox.Text);
+                await new ManagementService().UpdateMacIllustration(_selectedIllustration.ID, IllustrationIndexTextBox.Text, IllustrationMacTextBox.Text, IllustrationMacWidthTextBox.Text, IllustrationMacHeightTextBox.Text);
                 await DisplayAlert(App.Name, "Success", _text.Okay);
 
                 _selectedIllustration.Mac_Width = Convert.ToDouble(IllustrationMacWidthTextBox.Text);
