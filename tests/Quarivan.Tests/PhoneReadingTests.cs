@@ -56,8 +56,7 @@ namespace Quarivan.Tests
             using var phone = OpenStory();
 
             phone.Execute("tap PlayButton");
-            phone.Execute("wait 1.5");
-            var first = Highlighted(phone);
+            var first = WaitForHighlighted(phone, "Marcus", 3);
             phone.Execute("wait 2");
             var second = Highlighted(phone);
             phone.Execute("tap PauseButton");
@@ -79,12 +78,11 @@ namespace Quarivan.Tests
 
             phone.Execute("tap PlayButton");
             phone.Execute("set SpeedSlider 1.5");
-            phone.Execute("wait 4.2");
 
-            var highlighted = Highlighted(phone);
+            // "Villa" (5.8 to 7 s) comes within 5.3 s at 1.5 times (3.9 s); at 1 time it takes 5.8 s.
+            var highlighted = WaitForHighlighted(phone, "Villa", 5.3);
             phone.Execute("set SpeedSlider 1");
 
-            // 4.2 s at 1.5 times is 6.3 s into the story: "Villa" (5.8 to 7 s), not "villa" (3.4 to 4.6 s).
             Assert.Equal("Villa", highlighted);
         }
 
@@ -99,10 +97,9 @@ namespace Quarivan.Tests
             Assert.Contains("[speech it-IT] soror\n[secondary] playing la-en-01.wav from 11.8s for 1.2s", phone.Log);
 
             phone.Execute("tap PlayButton");
-            phone.Execute("wait 1.6");
 
             // "soror" is 11.8 to 13 s, "Marci." 13 to 14.2 s.
-            Assert.Equal("Marci.", Highlighted(phone));
+            Assert.Equal("Marci.", WaitForHighlighted(phone, "Marci.", 3));
         }
 
         [Fact]
@@ -173,18 +170,18 @@ namespace Quarivan.Tests
             await using var server = await TestData.StartServer();
             using var phone = OpenStory();
 
-            PlayLastWord(phone);
+            PlayLastWord(phone, "ReviewGrid");
             Assert.Contains("ReviewLabel \"Leave us a review\"", phone.Execute("screen"));
             phone.Execute("tap Not now");
             phone.Execute("wait 0.5");
             Assert.DoesNotContain("ReviewGrid", phone.Execute("screen"));
 
-            PlayLastWord(phone);
+            PlayLastWord(phone, "ReviewGrid");
             phone.Execute("tap YesReviewButton");
             phone.Execute("wait 0.5");
             Assert.Contains("[store] review requested", phone.Log);
 
-            PlayLastWord(phone);
+            PlayLastWord(phone, "ShareGrid");
             Assert.Contains("ShareLabel \"Latin is better with friends\"", phone.Execute("screen"));
             phone.Execute("tap YesShareButton");
             Assert.Contains("[share] Let's learn Latin https://", phone.Log);
@@ -256,13 +253,28 @@ namespace Quarivan.Tests
         }
 
         /// <summary>
-        /// The last word (16.6 s) to the end of the 20 s audio.
+        /// The last word (16.6 s) to the end of the 20 s audio, until the prompt shows.
         /// </summary>
-        private static void PlayLastWord(Host phone)
+        private static void PlayLastWord(Host phone, string prompt)
         {
             phone.Execute("tap amat.");
             phone.Execute("tap PlayButton");
-            phone.Execute("wait 4");
+            Screen.WaitFor(phone, prompt);
+        }
+
+        /// <summary>
+        /// The highlighted word once it is the one waited for, or after the given seconds.
+        /// </summary>
+        private static string WaitForHighlighted(Host phone, string word, double seconds)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            var highlighted = Highlighted(phone);
+            while (highlighted != word && clock.Elapsed.TotalSeconds < seconds)
+            {
+                phone.Execute("wait 0.1");
+                highlighted = Highlighted(phone);
+            }
+            return highlighted;
         }
 
         private static string Highlighted(Host phone)

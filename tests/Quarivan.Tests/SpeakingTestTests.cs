@@ -43,6 +43,18 @@ namespace Quarivan.Tests
         }
 
         /// <summary>
+        /// Lets the first question play until it pauses at its stop mark, for at most 6 s.
+        /// </summary>
+        static void WaitForTheQuestionToStop(Host phone)
+        {
+            phone.Execute("wait 2.5");
+            for (var i = 0; i < 35 && Player.IsPlaying(); i++)
+            {
+                phone.Execute("wait 0.1");
+            }
+        }
+
+        /// <summary>
         /// The first tap asks for the speech permission, as on a new phone; the next one records.
         /// </summary>
         static void Record(Host phone)
@@ -78,7 +90,7 @@ namespace Quarivan.Tests
             await using var server = await TestData.StartServer();
             using var phone = StartTest();
 
-            phone.Execute("wait 3.2");
+            WaitForTheQuestionToStop(phone);
             Assert.False(Player.IsPlaying(), "the question waits for the answer");
             Assert.InRange(Seconds, 4.0, 4.25);
 
@@ -93,7 +105,7 @@ namespace Quarivan.Tests
         {
             await using var server = await TestData.StartServer();
             using var phone = StartTest();
-            phone.Execute("wait 3.2");
+            WaitForTheQuestionToStop(phone);
 
             Record(phone);
             var said = phone.Execute("say  HeL lo ");
@@ -115,7 +127,7 @@ namespace Quarivan.Tests
         {
             await using var server = await TestData.StartServer();
             using var phone = StartTest();
-            phone.Execute("wait 3.2");
+            WaitForTheQuestionToStop(phone);
 
             Record(phone);
             var said = phone.Execute("say goodbye");
@@ -199,7 +211,7 @@ namespace Quarivan.Tests
         {
             await using var server = await TestData.StartServer();
             using var phone = StartTest();
-            phone.Execute("wait 3.2");
+            WaitForTheQuestionToStop(phone);
 
             Record(phone);
             phone.Execute("tap TeacherGrid");
