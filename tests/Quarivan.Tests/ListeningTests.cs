@@ -55,7 +55,10 @@ namespace Quarivan.Tests
             Assert.Contains("TranslateLabel \"Translate Julia into English\"", screen);
             Assert.Equal(4, Regex.Matches(screen, "AnswerLabel\\d \"").Count);
             // The sentence ends at 3.5 s of the audio, where the page has it paused.
-            phone.Execute("wait 2");
+            for (var i = 0; i < 40 && CrossMediaManager.Current.IsPlaying(); i++)
+            {
+                phone.Execute("wait 0.1");
+            }
             Assert.False(CrossMediaManager.Current.IsPlaying());
             Assert.InRange(CrossMediaManager.Current.Position.TotalSeconds, 3, 4);
 
