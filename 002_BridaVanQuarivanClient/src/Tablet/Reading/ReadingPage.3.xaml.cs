@@ -9,6 +9,7 @@ using BridaVan.Quarivan.Shared.Models;
 using Plugin.StoreReview;
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -220,49 +221,34 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
 
         private async void UpdateTabletButton_Clicked(object sender, EventArgs e)
         {
-            try
-            {
-                // The raw text box values are sent to the server; the local copy and the image are
-                // updated after the success alert.
-                await new ManagementService().UpdateTabletIllustration(_selectedIllustration.ID, IllustrationIndexTextBox.Text, IllustrationTabletTextBox.Text, IllustrationTabletWidthTextBox.Text, IllustrationTabletHeightTextBox.Text);
-                await DisplayAlert(App.Name, "Success", _text.Okay);
-
-                _selectedIllustration.Tablet_Width = Convert.ToDouble(IllustrationTabletWidthTextBox.Text);
-                _selectedIllustration.Tablet_Height = Convert.ToDouble(IllustrationTabletHeightTextBox.Text);
-                ResizeSelectedIllustration();
-            }
-            catch (Exception ex)
-            {
-                await DisplayAlert(App.Name, ex.ToString(), _text.Okay);
-            }
+            await UpdateIllustration(new ManagementService().UpdateTabletIllustration, IllustrationTabletTextBox, IllustrationTabletWidthTextBox, IllustrationTabletHeightTextBox,
+                (width, height) => { _selectedIllustration.Tablet_Width = width; _selectedIllustration.Tablet_Height = height; });
         }
 
         private async void UpdateWindowsButton_Clicked(object sender, EventArgs e)
         {
-            try
-            {
-                await new ManagementService().UpdateWindowsIllustration(_selectedIllustration.ID, IllustrationIndexTextBox.Text, IllustrationWindowsTextBox.Text, IllustrationWindowsWidthTextBox.Text, IllustrationWindowsHeightTextBox.Text);
-                await DisplayAlert(App.Name, "Success", _text.Okay);
-
-                _selectedIllustration.Windows_Width = Convert.ToDouble(IllustrationWindowsWidthTextBox.Text);
-                _selectedIllustration.Windows_Height = Convert.ToDouble(IllustrationWindowsHeightTextBox.Text);
-                ResizeSelectedIllustration();
-            }
-            catch (Exception ex)
-            {
-                await DisplayAlert(App.Name, ex.ToString(), _text.Okay);
-            }
+            await UpdateIllustration(new ManagementService().UpdateWindowsIllustration, IllustrationWindowsTextBox, IllustrationWindowsWidthTextBox, IllustrationWindowsHeightTextBox,
+                (width, height) => { _selectedIllustration.Windows_Width = width; _selectedIllustration.Windows_Height = height; });
         }
 
         private async void UpdateMacButton_Clicked(object sender, EventArgs e)
         {
+            await UpdateIllustration(new ManagementService().UpdateMacIllustration, IllustrationMacTextBox, IllustrationMacWidthTextBox, IllustrationMacHeightTextBox,
+                (width, height) => { _selectedIllustration.Mac_Width = width; _selectedIllustration.Mac_Height = height; });
+        }
+
+        /// <summary>
+        /// Sends one platform's placement and size as typed; the local copy and the image are
+        /// updated after the success alert, and a refused edit is shown in the error alert.
+        /// </summary>
+        private async Task UpdateIllustration(Func<Guid, string, string, string, string, Task> update, Entry placement, Entry width, Entry height, Action<double, double> setSize)
+        {
             try
             {
-                await new ManagementService().UpdateMacIllustration(_selectedIllustration.ID, IllustrationIndexTextBox.Text, IllustrationMacTextBox.Text, IllustrationMacWidthTextBox.Text, IllustrationMacHeightTextBox.Text);
+                await update(_selectedIllustration.ID, IllustrationIndexTextBox.Text, placement.Text, width.Text, height.Text);
                 await DisplayAlert(App.Name, "Success", _text.Okay);
 
-                _selectedIllustration.Mac_Width = Convert.ToDouble(IllustrationMacWidthTextBox.Text);
-                _selectedIllustration.Mac_Height = Convert.ToDouble(IllustrationMacHeightTextBox.Text);
+                setSize(Convert.ToDouble(width.Text), Convert.ToDouble(height.Text));
                 ResizeSelectedIllustration();
             }
             catch (Exception ex)
