@@ -3,7 +3,8 @@
 // local path, a file:// URI or an http(s) URL, downloaded with HttpClient), takes its length from
 // the WAV header, and moves Position forward in real time times Speed from the start position.
 // It raises MediaItemFinished when Position reaches the end and MediaItemFailed when the item can't
-// be read. As on the device, events may come on a background thread.
+// be read. As on the device, events come on the app's main thread: the player raises them through
+// the SynchronizationContext of the thread that created it (the calling thread when there is none).
 
 using System;
 using System.Diagnostics;
@@ -122,8 +123,8 @@ namespace MediaManager
         public static IMediaManager Current => _current;
 
         /// <summary>
-        /// Switches the player off and gives the next app a new one, as a new app process has (for
-        /// the phone host).
+        /// Switches the player off and gives the app a new one, as a new app process has (for the
+        /// phone host, which calls it on the app's main thread).
         /// </summary>
         public static void Reset()
         {
@@ -148,6 +149,8 @@ namespace MediaManager
         readonly Stopwatch _clock = new Stopwatch();
         // Ticks while playing to see when the end is reached.
         readonly Timer _endTimer;
+        // The creating thread's context, where the events are raised.
+        readonly SynchronizationContext _context = SynchronizationContext.Current;
 
         MediaItem _item;
         TimeSpan _duration;
@@ -226,7 +229,7 @@ namespace MediaManager
                         return;
                     _state = MediaPlayerState.Failed;
                 }
-                MediaItemFailed?.Invoke(this, new MediaItemFailedEventArgs(mediaItem, ex));
+                Raise(() => MediaItemFailed?.Invoke(this, new MediaItemFailedEventArgs(mediaItem, ex)));
                 return;
             }
 
@@ -365,7 +368,15 @@ namespace MediaManager
                 _state = MediaPlayerState.Stopped;
                 finished = _item;
             }
-            MediaItemFinished?.Invoke(this, new MediaItemEventArgs(finished));
+            Raise(() => MediaItemFinished?.Invoke(this, new MediaItemEventArgs(finished)));
+        }
+
+        void Raise(Action raise)
+        {
+            if (_context == null || _context == SynchronizationContext.Current)
+                raise();
+            else
+                _context.Post(_ => raise(), null);
         }
 
         static async Task<byte[]> ReadAsync(string mediaUri)

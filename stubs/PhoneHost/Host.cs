@@ -103,7 +103,6 @@ namespace PhoneHost
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
             MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
             Loop.Stop();
-            MediaManager.CrossMediaManager.Reset();
             Console.SetOut(_console);
         }
 
@@ -131,6 +130,7 @@ namespace PhoneHost
             Device.SetFlags(new string[0]);
             Device.SetFlowDirection(FlowDirection.LeftToRight);
             Ticker.SetDefault(new LoopTicker(Loop));
+            MediaManager.CrossMediaManager.Reset();
 
             Xamarin.Essentials.DeviceInfo.Platform = Xamarin.Essentials.DevicePlatform.Android;
             Xamarin.Essentials.DeviceInfo.Idiom = Tablet ? Xamarin.Essentials.DeviceIdiom.Tablet : Xamarin.Essentials.DeviceIdiom.Phone;
