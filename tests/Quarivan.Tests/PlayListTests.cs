@@ -112,9 +112,9 @@ namespace Quarivan.Tests
         {
             await using var server = await TestData.StartServer();
             using var phone = TestData.StartPhone();
-            Assert.Equal("download", Icon(OpenPlayList(phone, "FrenchButton", 0), 1));
+            Assert.Equal("download", Icon(OpenPlayList(phone, "FrenchButton"), 1));
 
-            // the stored story plays and the next one is fetched meanwhile
+            // the tapped story downloads and plays, and the next one is fetched meanwhile
             phone.Execute("tap PlaylistListView#0");
             var screen = Screen.WaitFor(phone, s => Icon(s, 1) == "play");
             Assert.Equal("pause", Icon(screen, 0));
@@ -123,6 +123,24 @@ namespace Quarivan.Tests
             Assert.Equal("pause", Icon(screen, 1));
             Assert.Equal("play", Icon(screen, 0));
             phone.Execute("back");
+        }
+
+        [Fact]
+        public async Task AStoryWhoseDownloadFailedIsDownloadedByTheNextTap()
+        {
+            await using var server = await TestData.StartServer();
+            using var phone = TestData.StartPhone();
+            OpenPlayList(phone, "FrenchButton");
+
+            Environment.SetEnvironmentVariable("QUARIVAN_SERVER", "http://127.0.0.1:1");
+            phone.Execute("tap PlaylistListView#0");
+            Screen.WaitFor(phone, "alert ");
+            phone.Execute("answer Okay");
+            Assert.Equal("download", Icon(Screen.WaitFor(phone, s => !s.Contains("running")), 0));
+
+            Environment.SetEnvironmentVariable("QUARIVAN_SERVER", server.Url);
+            phone.Execute("tap PlaylistListView#0");
+            Assert.Equal("pause", Icon(Screen.WaitFor(phone, s => Icon(s, 0) == "pause"), 0));
         }
 
         [Fact]

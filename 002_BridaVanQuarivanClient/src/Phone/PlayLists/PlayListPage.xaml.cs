@@ -374,8 +374,8 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists
 
             PlaylistListView.SelectedItem = null;
 
-            // Download starts playback itself. On success this returns false, so the caller does
-            // not prefetch.
+            // Download starts playback itself. On success the story counts as started, so the
+            // caller prefetches the next one.
             if (!cellView.IsDownloaded) //download
             {
                 cellView.OnWillDownload();
@@ -384,7 +384,7 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists
 
                 if (success)
                 {
-                    return false;
+                    return true;
                 }
             }
 
@@ -449,6 +449,9 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists
                 _isLoading = false;
 
                 _selectedCellView.OnStop();
+
+                // No story is current any more, so a new tap on this one downloads it again.
+                _selectedCellView = null;
 
                 return false; //Stop
             }

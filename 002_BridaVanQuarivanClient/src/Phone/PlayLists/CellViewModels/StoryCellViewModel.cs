@@ -126,13 +126,14 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists.CellViewModels
         }
 
         /// <summary>
-        /// Restores the default colour and play icon without touching opacity or download state.
+        /// Restores the default colour and icon (download for a story not stored) without touching
+        /// opacity or download state.
         /// </summary>
         public void OnStop()
         {
             IsPlaying = false;
             IsHighlighted = false;
-            PlayIcon = Icons.PlayOutlinedCircled;
+            PlayIcon = IsDownloaded ? Icons.PlayOutlinedCircled : Icons.DownloadOutlinedCircled;
             Color = "#F3F5F6";
         }
 
