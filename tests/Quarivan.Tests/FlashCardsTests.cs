@@ -114,6 +114,26 @@ namespace Quarivan.Tests
         }
 
         [Fact]
+        public async Task RecordingAgainDuringTheReplayKeepsTheCardUntilTheNewRoundEnds()
+        {
+            await using var server = await TestData.StartServer();
+            using var phone = OpenDecks();
+            OpenDeck(phone, 0);
+
+            var mark = phone.Log.Length;
+            phone.Execute("tap RecordButton");
+            Assert.Contains("[secondary] playing recording-", WaitFor(phone, mark, "[secondary] playing recording-"));
+
+            // The new recording stops on silence after 2 s, then the card's audio and its replay come.
+            mark = phone.Log.Length;
+            phone.Execute("tap RecordButton");
+            var log = WaitFor(phone, mark, "[secondary] playing recording-");
+            Assert.DoesNotContain("[speech en-US] wine", log);
+            Assert.Contains("NativeLabel \"water\"", phone.Execute("screen"));
+            Assert.Contains("[speech en-US] wine", WaitFor(phone, mark, "[speech en-US] wine"));
+        }
+
+        [Fact]
         public async Task PreviousAndNextMoveBetweenCardsAndMuteIsKept()
         {
             await using var server = await TestData.StartServer();

@@ -397,6 +397,7 @@ namespace BridaVan.Quarivan.FlashCards
             {
                 _deviceRecorder.Abort();
             }
+            _deviceRecorder.StopReplay();
             _deviceRecorder.Record(FlashCard);
         }
 
@@ -407,6 +408,7 @@ namespace BridaVan.Quarivan.FlashCards
             {
                 _deviceRecorder.Abort();
             }
+            _deviceRecorder.StopReplay();
             if (_devicePlayer.IsPlaying)
             {
                 _devicePlayer.Pause();

@@ -89,6 +89,14 @@ namespace BridaVan.Quarivan.FlashCards.Device
         }
 
         /// <summary>
+        /// Stops a replay still running, so that its end can't complete a new round.
+        /// </summary>
+        public void StopReplay()
+        {
+            _player.Pause();
+        }
+
+        /// <summary>
         /// Media messaging is notified before recording starts.
         /// </summary>
         public void Record(FlashCard flashCard)
