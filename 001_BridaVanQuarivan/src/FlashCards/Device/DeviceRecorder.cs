@@ -85,7 +85,7 @@ namespace BridaVan.Quarivan.FlashCards.Device
         {
             _flashCard = null;
             _recorder.StopRecording(false);
-            _player.Pause();
+            StopReplay();
         }
 
         /// <summary>
