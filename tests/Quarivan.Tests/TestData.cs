@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
+using BridaVan.Quarivan.Shared.Repositories;
 using ContentServer;
 using PhoneHost;
 using Xamarin.Forms;
@@ -53,6 +54,17 @@ namespace Quarivan.Tests
             phone.Execute("tap " + language);
             phone.Execute("tap " + course);
             Screen.WaitFor(phone, s => s.Contains("#0 ") || s.Contains("\nalert "));
+        }
+
+        /// <summary>
+        /// Lets the download of the chapter, that a tap on its Speak tile starts in the background,
+        /// end (at most 10 s): a part read while it is saved can be a part of it.
+        /// </summary>
+        public static void WaitForSpeakingDownload(Host phone, Guid chapterId)
+        {
+            var repository = new SharedRepository();
+            for (var i = 0; i < 40 && repository.GetDownloadRecord(chapterId)?.Speaking != true; i++)
+                phone.Execute("wait 0.25");
         }
     }
 

@@ -233,17 +233,21 @@ namespace BridaVan.Quarivan.FlashCards.Repositories
 
         /// <summary>
         /// Replaces a chapter's decks: old rows for the chapter are deleted first, so decks dropped
-        /// from the new list do not survive.
+        /// from the new list do not survive. One transaction, so the deck list read while the
+        /// chapter downloads is never a part of it.
         /// </summary>
         public void Save(Guid chapterId, List<Deck> decks)
         {
             try
             {
-                DeleteDecks(chapterId);
-                foreach (var deck in decks)
+                DBDeck.RunInTransaction(() =>
                 {
-                    DBDeck.InsertOrReplace(deck);
-                }
+                    DeleteDecks(chapterId);
+                    foreach (var deck in decks)
+                    {
+                        DBDeck.InsertOrReplace(deck);
+                    }
+                });
             }
             catch (Exception e)
             {
