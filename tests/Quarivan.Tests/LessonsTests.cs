@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 using BridaVan.Quarivan.Shared.Enums;
 using BridaVan.Quarivan.Shared.Models;
+using BridaVan.Quarivan.Shared.Repositories;
 using BridaVan.Quarivan.Speaking.Chapters.Models;
 using BridaVan.Quarivan.Speaking.Lessons;
 using MediaManager;
@@ -25,7 +26,7 @@ namespace Quarivan.Tests
             WaitFor(phone, "SpeakingButton", 10);
             phone.Execute("tap ChaptersListView#0 SpeakingButton");
             WaitFor(phone, "\"Test 02\"", 10);
-            TestData.WaitForSpeakingDownload(phone, TestData.Chapter1);
+            TestData.WaitForSpeakingData(phone, TestData.Chapter1);
         }
 
         /// <summary>
@@ -74,6 +75,13 @@ namespace Quarivan.Tests
             phone.Execute("back");
             Assert.Contains(Bookmark, Screen.Row(WaitFor(phone, "page LessonsPage", 5), 2));
 
+            // A new lessons page reads the bookmark saved with the chapter that the Speak tap
+            // downloaded.
+            var clock = Stopwatch.StartNew();
+            while (new SharedRepository().GetDownloadRecord(TestData.Chapter1)?.Speaking != true && clock.Elapsed.TotalSeconds < 10)
+            {
+                phone.Execute("wait 0.25");
+            }
             phone.Execute("back");
             phone.Execute("tap ChaptersListView#0 SpeakingButton");
             screen = WaitFor(phone, "\"Test 02\"", 10);

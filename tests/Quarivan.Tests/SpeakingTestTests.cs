@@ -23,7 +23,7 @@ namespace Quarivan.Tests
         {
             Screen.WaitFor(phone, "\"01 Villa\"");
             phone.Execute("tap ChaptersListView#0 SpeakingButton");
-            TestData.WaitForSpeakingDownload(phone, TestData.Chapter1);
+            TestData.WaitForSpeakingData(phone, TestData.Chapter1);
             PickTest(phone);
         }
 

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using BridaVan.Quarivan.Shared.Repositories;
+using BridaVan.Quarivan.Speaking.Chapters;
 using ContentServer;
 using PhoneHost;
 using Xamarin.Forms;
@@ -57,13 +57,13 @@ namespace Quarivan.Tests
         }
 
         /// <summary>
-        /// Lets the download of the chapter, that a tap on its Speak tile starts in the background,
-        /// end (at most 10 s): a part read while it is saved can be a part of it.
+        /// Lets the chapter's speaking data, that a tap on its Speak tile downloads in the
+        /// background, be saved (at most 10 s): a table read while it is saved can be a part of it.
         /// </summary>
-        public static void WaitForSpeakingDownload(Host phone, Guid chapterId)
+        public static void WaitForSpeakingData(Host phone, Guid chapterId)
         {
-            var repository = new SharedRepository();
-            for (var i = 0; i < 40 && repository.GetDownloadRecord(chapterId)?.Speaking != true; i++)
+            var download = new DownloadService();
+            for (var i = 0; i < 40 && download.GetSpeakingChapter(chapterId).Version == 0; i++)
                 phone.Execute("wait 0.25");
         }
     }
