@@ -129,6 +129,24 @@ namespace Quarivan.Tests
         }
 
         [Fact]
+        public async Task AChapterOfThreeSentencesOffersThreeChoices()
+        {
+            await using var server = await TestData.StartServer();
+            server.Store.Data.Sentences.RemoveAll(x => x.Answer == Answers[3] || x.Answer == Answers[4]);
+            using var phone = TestData.StartPhone();
+            TestData.OpenChapters(phone);
+            phone.Execute("tap ChaptersListView#0 ListeningButton");
+            Screen.WaitFor(phone, s => s.Contains("Total 3") || s.Contains("\nalert "));
+
+            var pick = Task.Run(() => phone.Execute("pick SentencesListView 0"));
+            Assert.True(pick.Wait(10000));
+            Assert.DoesNotContain("[crash]", pick.Result);
+            var screen = phone.Execute("screen");
+            Assert.Equal(3, Regex.Matches(screen, "AnswerLabel\\d \"").Count);
+            Assert.Contains("[sound] right", phone.Execute("tap " + Answers[0]));
+        }
+
+        [Fact]
         public async Task AFailedLoadShowsTheErrorAndGoesBack()
         {
             var server = await TestData.StartServer();

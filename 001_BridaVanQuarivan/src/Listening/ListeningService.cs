@@ -251,17 +251,17 @@ namespace BridaVan.Quarivan.Listening
 
         /// <summary>
         /// Returns four choices: the correct answer at a random position plus three distinct other
-        /// answers.
+        /// answers, or as many other answers as a shorter chapter has.
         /// </summary>
         public List<string> GetListOfAnswers(Models.Sentence sentence)
         {
             var list = new List<string>();
             var max = _sentences.Count;
             var rnd = new Random();
+            var wrongCount = Math.Min(3, _sentences.Select(x => x.Answer).Where(x => x != sentence.Answer).Distinct().Count());
 
-            // Loops until three distinct wrong answers are found, so the chapter needs at least
-            // three answers that differ from this one and from each other, or this never ends.
-            while (list.Count != 3)
+            // Loops until three distinct wrong answers are found, or all that the chapter has.
+            while (list.Count != wrongCount)
             {
                 var num = rnd.Next(0, max);
                 var text = _sentences[num].Answer;
@@ -273,8 +273,8 @@ namespace BridaVan.Quarivan.Listening
                     }
                 }
             }
-            // Upper bound 4 is exclusive, giving positions 0 to 3 in the four-item list.
-            var index = rnd.Next(0, 4);
+            // The upper bound is exclusive, giving positions 0 to 3 in the four-item list.
+            var index = rnd.Next(0, list.Count + 1);
             list.Insert(index, sentence.Answer);
             return list;
         }

@@ -211,7 +211,9 @@ namespace BridaVan.Quarivan.Client.Phone.Listening
             var answers = _service.GetListOfAnswers(sentence);
             for (var i = 0; i < _answerLabels.Length; i++)
             {
-                _answerLabels[i].Text = answers[i];
+                // A chapter with fewer than four answers leaves the buttons after them hidden.
+                _answerLabels[i].Text = i < answers.Count ? answers[i] : null;
+                ((View)_answerLabels[i].Parent).IsVisible = i < answers.Count;
             }
             TranslateLabel.Text = _text.ListeningTitle.Replace("[x]", sentence.Speaker);
             FinishedLayout.IsVisible = false;
