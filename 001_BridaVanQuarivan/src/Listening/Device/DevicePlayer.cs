@@ -90,7 +90,11 @@ namespace BridaVan.Quarivan.Listening.Device
                 {
                     currentTime = _mediaManager.Position;
                 }
-                var item = new MediaItem(_deviceStorage.GetLocalAudioFile(_chapter));
+                // iOS takes the local file as a file URI, as on the first play.
+                var uri = _deviceStorage.GetLocalAudioFile(_chapter);
+                if (DeviceInfo.Platform == DevicePlatform.iOS)
+                    uri = $"file://{new Uri(uri).AbsolutePath}";
+                var item = new MediaItem(uri);
 
                 Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {

@@ -14,7 +14,7 @@ namespace BridaVan.Quarivan.Listening.Device
     {
         /// <summary>
         /// Counts attempts across recursive retries and is passed to DataStorage to choose the URL
-        /// for each attempt; it resets to 0 only after a success.
+        /// for each attempt; it resets to 0 after a success or after the last attempt fails.
         /// </summary>
         int _lessonAttempts = 0;
         public async Task DownloadAudio(ListeningChapter listeningChapter)
@@ -48,6 +48,7 @@ namespace BridaVan.Quarivan.Listening.Device
                     return;
                 }
 
+                _lessonAttempts = 0;
                 throw new Exception("Failed to download listening file: " + url);
             }
         }

@@ -8,11 +8,10 @@ namespace BridaVan.Quarivan.Listening.Servers
 {
     public class ListeningServer
     {
-        private readonly string _baseUrl = Shared.Models.DataStorage.Server("https://listening-api.example/api/Listening/");
+        private readonly string _baseUrl = Shared.Models.DataStorage.Server("https://listening-api.example/api/Listening");
 
         public async Task<GetListeningResponse> GetListening(Guid chapterId, int versionNumber)
         {
-            // _baseUrl already ends in a slash, so the URI has a double slash before Chapters.
             var uri = $"{_baseUrl}/Chapters/{chapterId}/version/{versionNumber}";
             HttpResponseMessage response;
             using (var httpClient = new HttpClient())
