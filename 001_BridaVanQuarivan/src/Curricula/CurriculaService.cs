@@ -87,7 +87,15 @@ namespace BridaVan.Quarivan.Curricula
             // the old list when this method returns.
             var thread = new Thread(() =>
             {
-                _repository.Save(chapters);
+                try
+                {
+                    _repository.Save(chapters);
+                }
+                catch (Exception e)
+                {
+                    // A failed save keeps the old list, and the next load saves the list again.
+                    e.TrackError("Course", course);
+                }
             });
 
             thread.Start();

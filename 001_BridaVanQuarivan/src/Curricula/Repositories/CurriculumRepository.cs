@@ -13,7 +13,7 @@ namespace BridaVan.Quarivan.Curricula.Repositories
     {
         #region Properties
 
-        private bool _isExecuting;
+        private int _isExecuting;
         private SQLiteConnection _dbChapter;
        
         /// <summary>
@@ -70,40 +70,52 @@ namespace BridaVan.Quarivan.Curricula.Repositories
 
         public List<Chapter> GetChapters(Course course)
         {
-            // Waits for the other operation to finish. The flag is a plain bool, so two threads
-            // can both pass the check together.
-            while (_isExecuting)
+            // Waits for the other operation to finish. The flag is checked and set in one step, so
+            // only one thread passes at a time.
+            while (Interlocked.Exchange(ref _isExecuting, 1) == 1)
             {
                 Thread.Sleep(100);
             }
 
-            _isExecuting = true;
+            try
+            {
+                // The query runs here, before the flag is cleared.
+                var stories = DBChapter.Table<Chapter>().Where(x => x.CurriculumId == course.Id).ToList();
 
-            var stories = DBChapter.Table<Chapter>().Where(x => x.CurriculumId == course.Id);
-
-            _isExecuting = false;
-
-            // The query runs here, after the flag is cleared.
-            return stories.ToList();
+                return stories;
+            }
+            finally
+            {
+                _isExecuting = 0;
+            }
         }
 
         public void Save(List<Chapter> chapters)
         {
-            while (_isExecuting)
+            while (Interlocked.Exchange(ref _isExecuting, 1) == 1)
             {
                 Thread.Sleep(100);
             }
 
-            _isExecuting = true;
-
-            // InsertOrReplace keys on the primary key, so chapters saved again are overwritten;
-            // chapters missing from the list stay in the table.
-            foreach (var chapter in chapters)
+            try
             {
-                DBChapter.InsertOrReplace(chapter);
-            }
+                // InsertOrReplace keys on the primary key, so chapters saved again are overwritten;
+                // a course's chapters missing from the list are removed.
+                foreach (var chapter in chapters)
+                {
+                    DBChapter.InsertOrReplace(chapter);
+                }
 
-            _isExecuting = false;
+                var ids = chapters.Select(x => x.Id).ToList();
+                foreach (var curriculumId in chapters.Select(x => x.CurriculumId).Distinct())
+                {
+                    DBChapter.Table<Chapter>().Delete(x => x.CurriculumId == curriculumId && !ids.Contains(x.Id));
+                }
+            }
+            finally
+            {
+                _isExecuting = 0;
+            }
         }
 
         #endregion Methods
