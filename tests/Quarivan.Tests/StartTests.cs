@@ -121,6 +121,23 @@ namespace Quarivan.Tests
         }
 
         [Fact]
+        public async Task ADownloadWithTheServerDownSaysSoAndEndsTheBusyOverlay()
+        {
+            await using var server = await TestData.StartServer();
+            using var phone = TestData.StartPhone();
+            TestData.OpenChapters(phone);
+            Screen.WaitFor(phone, "02 Aqua");
+
+            Environment.SetEnvironmentVariable("QUARIVAN_SERVER", "http://127.0.0.1:1");
+            phone.Execute("tap ChaptersListView#0 DownloadButton");
+            var screen = Screen.WaitFor(phone, "alert ");
+            Assert.Contains("alert \"Quarivan\" \"The application has encountered an unknown error.", screen);
+            phone.Execute("answer Okay");
+            Assert.DoesNotContain("running", phone.Execute("screen"));
+            Assert.DoesNotContain("[crash]", phone.Log);
+        }
+
+        [Fact]
         public async Task TheTilesOpenTheirParts()
         {
             await using var server = await TestData.StartServer();

@@ -119,6 +119,9 @@ base.OnDisappearing();
 private void GetChapters()
 {
 var viewModels = _service.GetChapters(_course);
+// The bound list is filled on the main thread.
+Device.BeginInvokeOnMainThread(() =>
+{
 if (viewModels.Chapters.Any()) Busy = false;
 foreach (var chapter in viewModels.Chapters)
 {
@@ -133,6 +136,7 @@ Busy = false;
 ChapterCellViewModels =
 new ObservableCollection<ChapterCellViewModel>(_chapterCellViewModels);
 DownloadChapters();
+});
 }
 
 private async void AnimateFirstIcons()
@@ -329,9 +333,26 @@ return;
 Busy = true;
 new Thread((async() =>
 {
+try
+{
 var result = await _service.Download(chapter, false);
 _chapterCellViewModels
 .FirstOrDefault(x => x.Chapter.Id == chapter.Id)?.Update(result);
+}
+catch (Exception ex)
+{
+Device.BeginInvokeOnMainThread(async () =>
+{
+if (ex.Message.Contains(App.NoInternetErrorMessage))
+{
+  await DisplayAlert(App.Name, _text.NoInternetConnection, _text.Okay);
+  return;
+}
+
+await DisplayAlert(App.Name, _text.UnexpectedError, _text.Okay);
+ex.TrackError("Chapter", chapter);
+});
+}
 Busy = false;
 })).Start();
 }
