@@ -135,10 +135,13 @@ namespace Quarivan.Tests
             Environment.SetEnvironmentVariable("QUARIVAN_SERVER", "http://127.0.0.1:1");
             phone.Execute("tap PlaylistListView#0");
             Screen.WaitFor(phone, "alert ");
-            phone.Execute("answer Okay");
-            Assert.Equal("download", Icon(Screen.WaitFor(phone, s => !s.Contains("running")), 0));
-
+            // The server is back before the alert is closed; a failed story still starts nothing.
             Environment.SetEnvironmentVariable("QUARIVAN_SERVER", server.Url);
+            phone.Execute("answer Okay");
+            Screen.WaitFor(phone, s => !s.Contains("running"));
+            phone.Execute("wait 1");
+            Assert.Equal("download", Icon(phone.Execute("screen"), 0));
+
             phone.Execute("tap PlaylistListView#0");
             Assert.Equal("pause", Icon(Screen.WaitFor(phone, s => Icon(s, 0) == "pause"), 0));
         }

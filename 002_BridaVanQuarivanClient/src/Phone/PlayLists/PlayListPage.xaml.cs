@@ -192,7 +192,7 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists
                 action = await DisplayActionSheet(App.Name, _text.Cancel, null, "Latín", "Francés", "Inglés");
             }
 
-            if (action == _text.Cancel)
+            if (action == null || action == _text.Cancel)
             {
                 return;
             }
@@ -386,6 +386,8 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists
                 {
                     return true;
                 }
+
+                return false;
             }
 
             var (Words, _) = _readingService.Get();
@@ -470,15 +472,19 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists
             {
                 var (Chapters, DownloadRecords) = _curriculaService.GetChapters(_course);
 
-                // Shown even when empty, so a course change never leaves the old course's stories.
-                DisplayStories(Chapters, DownloadRecords);
-
-                if (Chapters.Any())
+                // The bound list is changed on the main thread.
+                Device.BeginInvokeOnMainThread(() =>
                 {
-                    Busy = false;
-                }
+                    // Shown even when empty, so a course change never leaves the old course's stories.
+                    DisplayStories(Chapters, DownloadRecords);
 
-                DownloadChapters();
+                    if (Chapters.Any())
+                    {
+                        Busy = false;
+                    }
+
+                    DownloadChapters();
+                });
 
             }).Start();
         }
@@ -516,9 +522,8 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists
             {
                 Busy = false;
 
-                // Alerts are shown on the main thread because this can run on the background
-                // thread started by GetChapters. A no-internet error alerts only when no stories
-                // are on screen, so cached stories stay usable offline quietly.
+                // Alerts are shown on the main thread. A no-internet error alerts only when no
+                // stories are on screen, so cached stories stay usable offline quietly.
                 Device.BeginInvokeOnMainThread(async () =>
                 {
                     if (e.Message.Contains(App.NoInternetErrorMessage))
@@ -637,7 +642,8 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists
         {
             StoryCellViewModel cellView = null;
 
-            for (int i = _storyCellViewModels.IndexOf(_selectedCellView); i < _storyCellViewModels.Count; i++)
+            // A selected story no longer in the list (it was rebuilt) scans from the top.
+            for (int i = Math.Max(0, _storyCellViewModels.IndexOf(_selectedCellView)); i < _storyCellViewModels.Count; i++)
             {
                 if ((_storyCellViewModels[i].IsDownloaded == downloaded) && (_storyCellViewModels[i] != _selectedCellView))
                 {
