@@ -116,7 +116,7 @@ namespace BridaVan.Quarivan.Client.Texts
 		public string FlashCards { get { return "Tarjetas didácticas"; } }		
 		public string Declarative { get { return "Declarativo"; } }
 		public string Question { get { return "Pregunta"; } }
-		public string Response { get { return "Responde"; } }
+		public string Response { get { return "Respuesta"; } }
 		public string Imperative { get { return "Imperativo"; } }
 		/// <summary>
 		/// Keeps the single "~" placeholder; the leading "El" is part of the fixed text.
