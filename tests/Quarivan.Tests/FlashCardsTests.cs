@@ -1,6 +1,11 @@
+using System;
+using System.Linq;
 using System.Threading.Tasks;
+using BridaVan.Quarivan.FlashCards.Device;
+using BridaVan.Quarivan.FlashCards.Models;
 using BridaVan.Quarivan.FlashCards.Repositories;
 using BridaVan.Quarivan.Shared.Models;
+using Microsoft.AspNetCore.Builder;
 using PhoneHost;
 using Xunit;
 
@@ -196,6 +201,26 @@ namespace Quarivan.Tests
             Assert.Contains("[alert]", WaitFor(phone, mark, "[alert]"));
             phone.Execute("answer Okay");
             Assert.Contains("page DecksPage", Screen.WaitFor(phone, "page DecksPage"));
+        }
+
+        [Fact]
+        public async Task EachCardHasThreeDownloadAttemptsAfterOneThatFailed()
+        {
+            TestData.NewFolder();
+            await using var app = ContentServer.Program.Build(new[] { "--urls", "http://127.0.0.1:0" });
+            var asked = 0;
+            app.Use((context, next) => { asked++; return next(context); });
+            await app.StartAsync();
+            Environment.SetEnvironmentVariable("QUARIVAN_SERVER", app.Urls.First());
+
+            // Neither card's audio is on the server.
+            var storage = new DeviceStorage();
+            var chapter = new FlashCardChapter { Id = TestData.Chapter2 };
+            var deck = new Deck { Container = "missing" };
+            await storage.DownloadAudio(chapter, deck, new FlashCard { File = "one.wav" });
+            await storage.DownloadAudio(chapter, deck, new FlashCard { File = "two.wav" });
+
+            Assert.Equal(6, asked);
         }
     }
 }

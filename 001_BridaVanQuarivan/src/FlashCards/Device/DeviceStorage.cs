@@ -59,7 +59,7 @@ namespace BridaVan.Quarivan.FlashCards.Device
 
                     File.WriteAllBytes(GetLocalAudioFile(flashCardChapter, deck, flashCard), data);
 
-                    // Reset only after a successful write, so the next card starts counting from
+                    // Reset after a successful write, so the next card starts counting from
                     // one.
                     _lessonAttempts = 0;
                 }
@@ -67,13 +67,15 @@ namespace BridaVan.Quarivan.FlashCards.Device
             catch (Exception)
             {
                 // Each retry is a recursive call; with the counter at 1, 2 and 3 this gives three
-                // attempts before the error is tracked. No exception leaves this method.
+                // attempts before the error is tracked, and the counter is reset so the next card
+                // has three attempts too. No exception leaves this method.
                 if (_lessonAttempts < 3)
                 {
                     await DownloadAudio(flashCardChapter, deck, flashCard);
                 }
                 else
                 {
+                    _lessonAttempts = 0;
                     new Exception().TrackError("failed to download flashcard", flashCard);
                 }
             }
