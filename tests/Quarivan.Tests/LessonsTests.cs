@@ -6,6 +6,7 @@ using BridaVan.Quarivan.Shared.Models;
 using BridaVan.Quarivan.Shared.Repositories;
 using BridaVan.Quarivan.Speaking.Chapters.Models;
 using BridaVan.Quarivan.Speaking.Lessons;
+using BridaVan.Quarivan.Speaking.Lessons.Models;
 using MediaManager;
 using PhoneHost;
 using Xunit;
@@ -206,6 +207,16 @@ namespace Quarivan.Tests
             service.OnAgreedToRateApp();
 
             Assert.True(service.DidAgreeToRateApp());
+        }
+
+        [Fact]
+        public void WithNoPhraseUnderThePlayheadNoneIsTheLast()
+        {
+            TestData.NewFolder();
+            var player = new BridaVan.Quarivan.Speaking.Lessons.Device.DevicePlayer(new SpeakingChapter { Id = TestData.Chapter1 }, new Lesson(), null);
+            var later = new Phrase { StartsAt = TimeSpan.FromHours(1), EndsAt = TimeSpan.FromHours(2) };
+
+            Assert.False(player.IsLastPhrase(new System.Collections.Generic.List<Phrase> { later }));
         }
     }
 }

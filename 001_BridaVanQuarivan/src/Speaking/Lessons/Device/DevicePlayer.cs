@@ -252,11 +252,16 @@ namespace BridaVan.Quarivan.Speaking.Lessons.Device
         }
         
         /// <summary>
-        /// A phrase is last when no phrase starts after it. The list order does not matter, and
-        /// currentPhrase must not be null.
+        /// A phrase is last when no phrase starts after it. The list order does not matter; no
+        /// phrase (between phrases) is not last.
         /// </summary>
         public bool IsLastPhrase(System.Collections.Generic.List<Phrase> phrases, Phrase currentPhrase)
         {
+            if (currentPhrase == null)
+            {
+                return false;
+            }
+
             var nextPhrases = phrases.FirstOrDefault(x => x.StartsAt > currentPhrase.StartsAt);
             if (nextPhrases == null)
             {
