@@ -88,12 +88,14 @@ namespace BridaVan.Quarivan.Speaking.Lessons.Device
         }
 
         /// <summary>
-        /// Media messaging is notified before recording starts.
+        /// Media messaging is notified before recording starts. The previous capture is dropped,
+        /// so it never counts for the new phrase.
         /// </summary>
         public void Record(Phrase phrase)
         {
             _mediaMessaging.OnWillRecord();
             _phrase = phrase;
+            _filePath = null;
             _recorder.StartRecording();
         }
     }
