@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using MediaManager;
 using PhoneHost;
@@ -231,6 +232,24 @@ namespace Quarivan.Tests
             phone.Execute("wait 0.3");
             Assert.True(Player.IsPlaying(), "the question replays once listening has ended");
             Assert.DoesNotContain("[crash]", phone.Log);
+        }
+
+        [Fact]
+        public async Task ATestThatWasLeftDoesNotAlertForTheNextTestsAudio()
+        {
+            await using var server = await TestData.StartServer();
+            server.Store.Data.Media.Remove("speaking/tests/la-en-01-test-2.wav");
+            using var phone = StartTest();
+            phone.Execute("back");
+
+            var mark = phone.Log.Length;
+            phone.Execute("pick LessonsListView 3");
+            for (var i = 0; i < 30 && !phone.Log.Substring(mark).Contains("[alert]"); i++)
+            {
+                phone.Execute("wait 0.2");
+            }
+            phone.Execute("wait 0.5");
+            Assert.Single(Regex.Matches(phone.Log.Substring(mark), @"\[alert\] .*Failed to load the audio file"));
         }
     }
 }

@@ -147,6 +147,7 @@ namespace BridaVan.Quarivan.Speaking.Tests
         {
             _deviceSpeechRecognition?.EndRecording();
             Pause();
+            _devicePlayer?.OnEnd();
         }
 
         public void Pause()

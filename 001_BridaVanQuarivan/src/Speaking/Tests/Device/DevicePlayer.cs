@@ -18,6 +18,7 @@ namespace BridaVan.Quarivan.Speaking.Tests.Device
         readonly IMediaManager _mediaManager;
         DeviceStorage _deviceStorage;
 
+        readonly MediaManager.Playback.MediaItemFailedEventHandler _mediaItemFailed;
         bool _didInitPlay;
         bool _didUseLocalFile;
 
@@ -31,12 +32,20 @@ namespace BridaVan.Quarivan.Speaking.Tests.Device
             _mediaManager = CrossMediaManager.Current;
             _deviceStorage = new DeviceStorage(speakingChapter);
 
-            // The handler is attached to the shared media manager and is never removed here, so
-            // each new player adds another subscriber.
-            _mediaManager.MediaItemFailed += (x, args) =>
+            // The handler is attached to the shared media manager, so OnEnd removes it again.
+            _mediaItemFailed = (x, args) =>
             {
                 client?.MediaItemFailed();
             };
+            _mediaManager.MediaItemFailed += _mediaItemFailed;
+        }
+
+        /// <summary>
+        /// Removes the failure handler from the shared media manager, when the test is left.
+        /// </summary>
+        public void OnEnd()
+        {
+            _mediaManager.MediaItemFailed -= _mediaItemFailed;
         }
 
         public void Pause()
