@@ -218,8 +218,8 @@ namespace BridaVan.Quarivan.Client.Phone.FlashCards.Decks
         }
 
         /// <summary>
-        /// async void on a plain thread: the await inside can finish on any thread, and the error
-        /// path hops to the main thread before it alerts or pops the page.
+        /// async void on a plain thread: the await inside can finish on any thread, so the list,
+        /// the spinner and the error path hop to the main thread.
         /// </summary>
         private async void GetDecks()
         {
@@ -242,7 +242,7 @@ namespace BridaVan.Quarivan.Client.Phone.FlashCards.Decks
 
                 // A new list instance is assigned so the ListView binding sees a changed reference
                 // and refreshes; the field keeps the working list that NavigateToDeck searches.
-                DeckCellViewModels = new List<DeckCellViewModel>(_deckCellViewModels);
+                Device.BeginInvokeOnMainThread(() => DeckCellViewModels = new List<DeckCellViewModel>(_deckCellViewModels));
             }
             catch (Exception e) // some error occurred
             {
@@ -269,7 +269,7 @@ namespace BridaVan.Quarivan.Client.Phone.FlashCards.Decks
             }
             finally
             {
-                Busy = false;
+                Device.BeginInvokeOnMainThread(() => Busy = false);
             }
         }
     }
