@@ -225,10 +225,7 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Lessons
           }
         }
         
-        new System.Threading.Thread(new System.Threading.ThreadStart(() =>
-        {
-          Busy = true;
-        })).Start();
+        Busy = true;
         var lesson = cellViewModel.LessonItem.Item as Lesson;
         await NavigateToLesson(lesson, cellViewModel);
       }
