@@ -28,6 +28,7 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
 
         public TestPage()
         {
+			InitializeComponent();
 			// The page is passed twice because it serves as both the speech-recognition parent and
 			// the device-player client that the controller takes.
 			Controller = new TestController(this, this);
