@@ -325,8 +325,8 @@ namespace BridaVan.Quarivan.FlashCards
             });
             await Task.WhenAll(flashCardsTask, wordsTask, flashCardTask);
 
-            if (_downloadRecord == null || _downloadRecord.FlashCards == false ||
-                _flashCards.Any() == false || _words.Any() == false || exception != null)
+            if (exception != null || _downloadRecord == null || _downloadRecord.FlashCards == false ||
+                _flashCards.Any() == false || _words.Any() == false)
             {
                 var getDeckResponse = await _flashCardServer.GetDeck(deck);
                 _flashCards = getDeckResponse.FlashCards;
