@@ -26,8 +26,9 @@ namespace BridaVan.Quarivan.Speaking.Chapters.Repositories
                 }
 
                 var path = System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "Speaking-Chapter.db");
-                _dbChapter = new SQLite.SQLiteConnection(path);
-                _dbChapter.CreateTable<SpeakingChapter>();
+                var db = new SQLite.SQLiteConnection(path);
+                db.CreateTable<SpeakingChapter>();
+                _dbChapter = db;
                 return _dbChapter;
             }
         }

@@ -36,8 +36,9 @@ namespace BridaVan.Quarivan.Speaking.Lessons.Repositories
                 
                 var path = System.IO.Path.Combine(
                     Xamarin.Essentials.FileSystem.AppDataDirectory, "Speaking-Lesson.db");
-                _dbLesson = new SQLite.SQLiteConnection(path);
-                _dbLesson.CreateTable<Lesson>();
+                var db = new SQLite.SQLiteConnection(path);
+                db.CreateTable<Lesson>();
+                _dbLesson = db;
                 return _dbLesson;
             }
         }
@@ -50,8 +51,9 @@ namespace BridaVan.Quarivan.Speaking.Lessons.Repositories
                     return _dbPhrase;
                 }
                 var path = System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "Speaking-Phrase.db");
-                _dbPhrase = new SQLite.SQLiteConnection(path);
-                _dbPhrase.CreateTable<Phrase>();
+                var db = new SQLite.SQLiteConnection(path);
+                db.CreateTable<Phrase>();
+                _dbPhrase = db;
                 return _dbPhrase;
             }
         }
@@ -65,8 +67,9 @@ namespace BridaVan.Quarivan.Speaking.Lessons.Repositories
                     return _dbPronunciation;
                 }
                 var path = System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "Speaking-Pronunciation.db");
-                _dbPronunciation = new SQLite.SQLiteConnection(path);
-                _dbPronunciation.CreateTable<Pronunciation>();
+                var db = new SQLite.SQLiteConnection(path);
+                db.CreateTable<Pronunciation>();
+                _dbPronunciation = db;
                 return _dbPronunciation;
             }
         }
@@ -80,8 +83,9 @@ namespace BridaVan.Quarivan.Speaking.Lessons.Repositories
                 }
                 
                 var path = System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "Speaking-Word.db");
-                _dbWord = new SQLite.SQLiteConnection(path);
-                _dbWord.CreateTable<Word>();
+                var db = new SQLite.SQLiteConnection(path);
+                db.CreateTable<Word>();
+                _dbWord = db;
                 return _dbWord;
             }
         }
@@ -94,8 +98,9 @@ namespace BridaVan.Quarivan.Speaking.Lessons.Repositories
                     return _dbBookMark;
                 }
                 var path = System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "Speaking-BookMark.db");
-                _dbBookMark = new SQLite.SQLiteConnection(path);
-                _dbBookMark.CreateTable<BookMark>();
+                var db = new SQLite.SQLiteConnection(path);
+                db.CreateTable<BookMark>();
+                _dbBookMark = db;
                 return _dbBookMark;
             }
         }
