@@ -25,8 +25,7 @@ namespace BridaVan.Quarivan.Speaking.Lessons.Device
 
         /// <summary>
         /// Tries up to three times, passing the attempt number to build the URI. The counter resets
-        /// only on success, so after a final failure a later call on the same instance starts with
-        /// a count of at least 3 and fails after a single attempt.
+        /// on success and after the final failure, so each call has its three attempts.
         /// </summary>
         public async Task DownloadAudio(Models.Lesson lesson)
         {
@@ -59,6 +58,7 @@ namespace BridaVan.Quarivan.Speaking.Lessons.Device
                 }
                 else
                 {
+                    _lessonAttempts = 0;
                     throw new Exception("Failed to download speaking lesson file: " + uri);
                 }
             }

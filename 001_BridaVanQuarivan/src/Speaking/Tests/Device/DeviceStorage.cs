@@ -23,8 +23,8 @@ namespace BridaVan.Quarivan.Speaking.Tests.Device
         }
 
         /// <summary>
-        /// Each failure retries recursively, up to three attempts in all; the counter resets only
-        /// on success, so a later call after three failures throws straight away.
+        /// Each failure retries recursively, up to three attempts in all; the counter resets on
+        /// success and after the third failure, so a later call has its three attempts too.
         /// </summary>
         public async Task DownloadAudio(Test test)
         {
@@ -57,6 +57,7 @@ namespace BridaVan.Quarivan.Speaking.Tests.Device
                 }
                 else
                 {
+                    _lessonAttempts = 0;
                     throw new Exception("Failed to download speaking test file: " + test.File);
                 }
             }
