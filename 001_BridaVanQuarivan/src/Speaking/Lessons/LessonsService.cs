@@ -176,6 +176,8 @@ namespace BridaVan.Quarivan.Speaking.Lessons
                 {
                     _recorder.Abort();
                     _recorder.Record(phrase);
+
+                    return true;
                 }
                 
                 if (LectureStatus == LectureStatus.IsWaitingOnAnswer)
