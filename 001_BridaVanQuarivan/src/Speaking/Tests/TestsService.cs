@@ -345,15 +345,16 @@ namespace BridaVan.Quarivan.Speaking.Tests
         /// </summary>
         private void PostWrongAnswer(string answer)
         {
+            // The question answered is kept now, as _question may be a later one (or none) when
+            // the thread runs.
+            var question = _question;
             var thread = new Thread(async () =>
             {
                 try
                 {
-                    // Reads _question when the thread runs, which may already be a later question
-                    // than the one answered.
                     var wrong = new Wrong
                     {
-                        QuestionId = _question.Id,
+                        QuestionId = question.Id,
                         Text = answer
                     };
                     await _testsServer.PostWrong(wrong);
@@ -362,9 +363,9 @@ namespace BridaVan.Quarivan.Speaking.Tests
                 {
                     // Failures are only reported to App Center, never to the learner.
                     var properties = new Dictionary<string, string>();
-                    if (_question != null)
+                    if (question != null)
                     {
-                        properties.Add("QuestionID", _question.Id.ToString());
+                        properties.Add("QuestionID", question.Id.ToString());
                         properties.Add("Text", answer);
                     }
                     else
