@@ -11,11 +11,7 @@ namespace BridaVan.Quarivan.Speaking.Lessons.Server
 {
     public class LessonsServer
     {
-        /// <summary>
-        /// The base URL ends with a slash and routes start with one, so request paths contain a
-        /// double slash.
-        /// </summary>
-        readonly string _baseUrl = Shared.Models.DataStorage.Server("https://api-v4.example/api/Speaking/");
+        readonly string _baseUrl = Shared.Models.DataStorage.Server("https://api-v4.example/api/Speaking");
 
         public async Task<List<Lesson>> GetLessons(SpeakingChapter chapter)
         {
