@@ -130,6 +130,29 @@ namespace Quarivan.Tests
         }
 
         [Fact]
+        public async Task ShadowingStartedAgainStartsAtTheCurrentWord()
+        {
+            await using var server = await TestData.StartServer();
+            using var phone = OpenStory();
+
+            phone.Execute("tap StartShadowButton");
+            WaitForHighlighted(phone, "Marcus", 3);
+            phone.Execute("tap EndShadowButton");
+            phone.Execute("tap PlayButton");
+            // "magna" is 7 to 8.2 s; the word after "Marcus" is "in".
+            WaitForHighlighted(phone, "magna", 8);
+            phone.Execute("tap PauseButton");
+            phone.Execute("wait 0.3");
+            phone.Execute("tap StartShadowButton");
+            phone.Execute("wait 0.5");
+            var highlighted = Highlighted(phone);
+            phone.Execute("tap EndShadowButton");
+            phone.Execute("back");
+
+            Assert.Equal("magna", highlighted);
+        }
+
+        [Fact]
         public async Task TheFontSizeResizesEveryWordAndIsKept()
         {
             await using var server = await TestData.StartServer();
