@@ -145,9 +145,8 @@ namespace BridaVan.Quarivan.Reading.Repositories
         {
             try
             {
-                // GetWords returns an empty list on a lock, so on that path nothing is deleted
-                // before the inserts.
-                foreach (var item in GetWords(chapter.Id))
+                // Read here, not through GetWords, so a lock on the lookup is retried too.
+                foreach (var item in DBWord.Table<Word>().Where(x => x.ChapterId == chapter.Id).ToList())
                     DBWord.Delete(item);
 
                 foreach (var item in words)
@@ -171,7 +170,7 @@ namespace BridaVan.Quarivan.Reading.Repositories
         {
             try
             {
-                foreach (var item in GetPictures(chapter.Id))
+                foreach (var item in DBPicture.Table<Illustration>().Where(x => x.ChapterId == chapter.Id).ToList())
                     DBPicture.Delete(item);
 
                 foreach (var item in pictures)
@@ -263,14 +262,14 @@ namespace BridaVan.Quarivan.Reading.Repositories
         }
 
         /// <summary>
-        /// A chapter never downloaded is a no-op; a lock on the delete itself retries every 100 ms
-        /// without limit.
+        /// A chapter never downloaded is a no-op; a lock on the read or the delete retries every
+        /// 100 ms without limit.
         /// </summary>
         public void Delete(Chapter chapter)
         {
             try
             {
-                var readingChapter = GetReadingChapter(chapter.Id);
+                var readingChapter = DBChapter.Table<ReadingChapter>().FirstOrDefault(x => x.Id == chapter.Id);
                 if (readingChapter == null)
                 {
                     return;

@@ -11,7 +11,7 @@ namespace BridaVan.Quarivan.Reading.Servers
 {
     public class ReadingServer
     {
-        readonly string _baseUrl = DataStorage.Server("https://app-v4.example/api/Reading/");
+        readonly string _baseUrl = DataStorage.Server("https://app-v4.example/api/Reading");
         
         /// <summary>
         /// Sends the locally stored version so the server can compare it; throws on a non-success
@@ -19,7 +19,6 @@ namespace BridaVan.Quarivan.Reading.Servers
         /// </summary>
         public async Task<GetReadingResponse> GetReading(Chapter chapter, int versionNumber)
         {
-            // The base URL already ends in a slash, so the path contains a double slash.
             string url = $"{_baseUrl}/Chapters/{chapter.Id}/version/{versionNumber}";
 
             HttpResponseMessage response;
