@@ -17,9 +17,8 @@ namespace BridaVan.Quarivan.Reading.Device
 
         /// <summary>
         /// The attempt number is passed to the URL builder, so each retry may use a different
-        /// source. There are 3 attempts in total, after which it throws. The counter resets only on
-        /// success, so after a final failure it stays at 3 and later calls on the same instance get
-        /// one attempt each.
+        /// source. There are 3 attempts in total, after which it throws. The counter resets on
+        /// success and after the last failure, so each download gets its 3 attempts.
         /// </summary>
         public async Task DownloadAudio(ReadingChapter readingChapter)
         {
@@ -54,6 +53,7 @@ namespace BridaVan.Quarivan.Reading.Device
                 }
                 else
                 {
+                    _readingAudioAttempt = 0;
                     throw new Exception("Failed to download reading file: " + readingChapter.File);
                 }
             }
@@ -96,6 +96,10 @@ namespace BridaVan.Quarivan.Reading.Device
                 if (_readingImageAttempt < 3)
                 {
                     await DownloadPictures(readingChapter, picture);
+                }
+                else
+                {
+                    _readingImageAttempt = 0;
                 }
             }
         }

@@ -127,7 +127,12 @@ namespace BridaVan.Quarivan.Reading.Device
                 if (startsAt == default)
                     position = _mediaManager.Position;
 
-                var item = new MediaItem(_deviceStorage.GetLocalAudioFile(_readingChapter));
+                var url = _deviceStorage.GetLocalAudioFile(_readingChapter);
+
+                if (DeviceInfo.Platform == DevicePlatform.iOS)
+                    url = "file://" + new Uri(url).AbsolutePath;
+
+                var item = new MediaItem(url);
 
 
                 Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
@@ -148,9 +153,10 @@ namespace BridaVan.Quarivan.Reading.Device
                 });
             }
 
-            // Covers disposal that happened while this call was running.
+            // Covers disposal that happened while this call was running; posted so it runs after
+            // the play queued above.
             if (_hasBeenDisposed)
-                _mediaManager.Stop();
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => _mediaManager.Stop());
         }
 
         public  void Pause()
