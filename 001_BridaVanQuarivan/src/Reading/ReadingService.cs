@@ -485,7 +485,8 @@ namespace BridaVan.Quarivan.Reading
                     _shadowTimer.Interval = interval;
                     _shadowTimer.Enabled = true;
                     _shadowTimer.Start();
-                    // Play receives TimeSpan.Zero here as in Play().
+                    // TimeSpan.Zero is the default, so Play resumes from the paused position
+                    // without seeking.
                     _storyPlayer.Play(TimeSpan.Zero);
                 }
             };

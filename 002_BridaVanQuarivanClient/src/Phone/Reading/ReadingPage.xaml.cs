@@ -102,8 +102,7 @@ namespace BridaVan.Quarivan.Client.Phone.Reading
             _chapter = chapter;
             Title = chapter.Title;
 
-            // Keeps the display awake while the story plays. Nothing on this page turns it back
-            // off.
+            // Keeps the display awake while the story plays; OnExit turns it back off.
             DeviceDisplay.KeepScreenOn = true;
 
             Icons = new Icons();

@@ -277,17 +277,20 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
             _readingService?.Dispose();
 
             // The service and the story are loaded on a background thread. The handler is detached
-            // while the slider is set from stored settings, so the stored value is not written
-            // back as a user change.
+            // while the slider is set, on the main thread, from stored settings, so the stored value
+            // is not written back as a user change.
             var thread = new Thread(() =>
             {
                 _readingService = new ReadingService(_course, _chapter, this);
 
                 _storySettings = _readingService.GetStorySettings();
 
-                ShadowSlider.ValueChanged -= ShadowSlider_ValueChanged;
-                ShadowSlider.Value = _storySettings.ShadowMultiplier;
-                ShadowSlider.ValueChanged += ShadowSlider_ValueChanged;
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    ShadowSlider.ValueChanged -= ShadowSlider_ValueChanged;
+                    ShadowSlider.Value = _storySettings.ShadowMultiplier;
+                    ShadowSlider.ValueChanged += ShadowSlider_ValueChanged;
+                });
 
                 var tuple = _readingService.Get();
 
@@ -453,18 +456,27 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
 
             IsLoading = true;
 
+            var words = _words;
+
             Device.BeginInvokeOnMainThread(() =>
             {
                 LoadingProgress = 0;
+
+                // A timer of an earlier story may have stopped partway, so this one starts again
+                // at paragraph 1.
+                _paragraph = 0;
 
                 ParagraphWordsContent.Children.Clear();
                 SidePicturesContent.Children.Clear();
 
                 // Paragraphs are added one every 250 ms so the page fills in gradually with
                 // visible progress. When AddParagraph returns false, the controls are enabled and
-                // a server refresh begins.
+                // a server refresh begins. A timer stops as soon as another story's words replace
+                // the ones it adds.
                 Device.StartTimer(TimeSpan.FromMilliseconds(250), () =>
                 {
+                    if (words != _words) { return false; }
+
                     if (AddParagraph()) { return true; }
 
                     IsLoading = false;
