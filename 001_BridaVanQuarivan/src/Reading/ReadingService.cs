@@ -361,7 +361,8 @@ namespace BridaVan.Quarivan.Reading
                 return;
             }
             _wordToPronounce = null;
-            // A new run starts from the current position, not after the word an earlier run ended on.
+            // A new run starts from the current position, not after the word an earlier run
+            // ended on.
             _shadowingWord = null;
             _isShadowing = true;
 
