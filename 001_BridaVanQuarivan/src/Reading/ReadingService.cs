@@ -361,6 +361,9 @@ namespace BridaVan.Quarivan.Reading
                 return;
             }
             _wordToPronounce = null;
+            // A new run starts from the current position, not after the word an earlier run
+            // ended on.
+            _shadowingWord = null;
             _isShadowing = true;
 
             var shadowWords = new List<Word>();
@@ -483,7 +486,8 @@ namespace BridaVan.Quarivan.Reading
                     _shadowTimer.Interval = interval;
                     _shadowTimer.Enabled = true;
                     _shadowTimer.Start();
-                    // Play receives TimeSpan.Zero here as in Play().
+                    // TimeSpan.Zero is the default, so Play resumes from the paused position
+                    // without seeking.
                     _storyPlayer.Play(TimeSpan.Zero);
                 }
             };
