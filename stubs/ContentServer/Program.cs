@@ -3,7 +3,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -36,10 +35,10 @@ namespace ContentServer
             var app = builder.Build();
             var store = app.Services.GetRequiredService<ContentStore>();
 
-            // The app builds some URLs with "//" and a trailing "/".
+            // The app builds some URLs with a trailing "/".
             app.Use((context, next) =>
             {
-                var path = Regex.Replace(context.Request.Path.Value ?? "/", "/{2,}", "/");
+                var path = context.Request.Path.Value ?? "/";
                 context.Request.Path = path.Length > 1 ? path.TrimEnd('/') : path;
                 return next(context);
             });
