@@ -73,9 +73,7 @@ namespace BridaVan.Quarivan.Curricula
         {
             var server = new Curricula.Servers.CurriculaServer();
 
-            var serverChapters = await server.GetChapters(course.Id);
-
-            var chapters = serverChapters;
+            var chapters = await server.GetChapters(course.Id);
 
             // order so that the comparison will work as the database is in order
             if (chapters.Any())

@@ -242,8 +242,7 @@ namespace BridaVan.Quarivan.FlashCards
             // again on every call.
             if (!decks.Any())
             {
-                var decksFromServer = await _flashCardServer.GetDecks(chapter);
-                decks = decksFromServer;
+                decks = await _flashCardServer.GetDecks(chapter);
             }
 
             // A repository error is rethrown only after every task has finished, even when the

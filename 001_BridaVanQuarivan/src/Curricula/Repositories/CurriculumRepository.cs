@@ -80,9 +80,7 @@ namespace BridaVan.Quarivan.Curricula.Repositories
             try
             {
                 // The query runs here, before the flag is cleared.
-                var stories = DBChapter.Table<Chapter>().Where(x => x.CurriculumId == course.Id).ToList();
-
-                return stories;
+                return DBChapter.Table<Chapter>().Where(x => x.CurriculumId == course.Id).ToList();
             }
             finally
             {
