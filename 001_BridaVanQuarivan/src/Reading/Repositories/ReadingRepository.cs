@@ -108,13 +108,13 @@ namespace BridaVan.Quarivan.Reading.Repositories
         /// </summary>
         public ReadingRepository()
         {
-            try { var tmpChapter = DBChapter; }
+            try { _ = DBChapter; }
             catch (Exception ex) { if (ex.Message != "database is locked") throw; }
-            try { var tmpWord = DBWord; }
+            try { _ = DBWord; }
             catch (Exception ex) { if (ex.Message != "database is locked") throw; }
-            try { var tmpPicture = DBPicture; }
+            try { _ = DBPicture; }
             catch (Exception ex) { if (ex.Message != "database is locked") throw; }
-            try { var tmpStorySettings = DBStorySettings; }
+            try { _ = DBStorySettings; }
             catch (Exception ex) { if (ex.Message != "database is locked") throw; }
         }        
 

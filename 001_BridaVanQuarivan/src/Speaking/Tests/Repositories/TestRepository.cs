@@ -92,7 +92,7 @@ namespace BridaVan.Quarivan.Speaking.Tests.Repositories
         {
             try
             {
-                var dbAnswer = DBAnswer;
+                _ = DBAnswer;
             }
             catch (Exception ex)
             {
@@ -104,7 +104,7 @@ namespace BridaVan.Quarivan.Speaking.Tests.Repositories
 
             try
             {
-                var dbQuestion = DBQuestion;
+                _ = DBQuestion;
             }
             catch (Exception ex)
             {
@@ -116,7 +116,7 @@ namespace BridaVan.Quarivan.Speaking.Tests.Repositories
 
             try
             {
-                var dbTest = DBTest;
+                _ = DBTest;
             }
             catch (Exception ex)
             {
@@ -128,7 +128,7 @@ namespace BridaVan.Quarivan.Speaking.Tests.Repositories
 
             try
             {
-                var dbTranslation = DBTranslation;
+                _ = DBTranslation;
             }
             catch (Exception ex)
             {
