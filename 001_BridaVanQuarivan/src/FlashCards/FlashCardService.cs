@@ -476,7 +476,7 @@ namespace BridaVan.Quarivan.FlashCards
             }
             // Reference comparison, so an equal but different card object does not count as last.
             // This is why the card is looked up again first.
-            if ((object)FlashCard == (object)_flashCards[_flashCards.Count - 1])
+            if (FlashCard == _flashCards[_flashCards.Count - 1])
             {
                 return false;
             }
