@@ -179,7 +179,7 @@ namespace BridaVan.Quarivan.Curricula
                 return;
             }
 
-            var listeningService = new Listening.ListeningService(_course, chapter);
+            var listeningService = new ListeningService(_course, chapter);
             await listeningService.Download();
         }
 
@@ -190,7 +190,7 @@ namespace BridaVan.Quarivan.Curricula
                 return;
             }
 
-            var speakingService = new Speaking.Chapters.DownloadService();
+            var speakingService = new DownloadService();
             await speakingService.DownloadChapter(chapter.Id);
         }
 

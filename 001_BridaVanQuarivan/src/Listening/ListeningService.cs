@@ -293,7 +293,7 @@ namespace BridaVan.Quarivan.Listening
         /// Removes only the chapter row; sentences, translations and the audio file stay. A chapter
         /// never downloaded is a no-op.
         /// </summary>
-        public void Delete(Shared.Models.Chapter chapter)
+        public void Delete(Chapter chapter)
         {
             var listeningChapter = _listeningRepository.GetListeningChapter(chapter.Id);
             if (listeningChapter == null)

@@ -21,7 +21,7 @@ namespace BridaVan.Quarivan.Reading
     /// </summary>
     public class ReadingService
     {
-        private readonly Shared.Models.Chapter _chapter;
+        private readonly Chapter _chapter;
         private readonly DeviceStorage _deviceStorage;
         private readonly ReadingRepository _repository;
         private readonly ISharedRepository _sharedRepository;
@@ -40,7 +40,7 @@ namespace BridaVan.Quarivan.Reading
 
         public Course Course { get; }
 
-        public ReadingService(Course course, Shared.Models.Chapter chapter)
+        public ReadingService(Course course, Chapter chapter)
         {
             _chapter = chapter;
             Course = course;
@@ -51,7 +51,7 @@ namespace BridaVan.Quarivan.Reading
             _textToSpeech = new DeviceTextToSpeech();
         }
 
-        public ReadingService(Course course, Shared.Models.Chapter chapter, IReadingServiceClient client) : this(course, chapter)
+        public ReadingService(Course course, Chapter chapter, IReadingServiceClient client) : this(course, chapter)
         {
             _client = client;
         }
@@ -417,7 +417,7 @@ namespace BridaVan.Quarivan.Reading
                         return;
                     }
                     if (_shadowingWord.StartsAt == TimeSpan.Zero
-                        && Xamarin.Essentials.DeviceInfo.Platform == DevicePlatform.Android
+                        && DeviceInfo.Platform == DevicePlatform.Android
                         && _storyPlayer.Position < _shadowingWord.EndsAt)
                     {
                         // on Android, let the first word finish before pausing
@@ -595,7 +595,7 @@ namespace BridaVan.Quarivan.Reading
             return userSettings.ReadingFontSize;
         }
 
-        public void Delete(Shared.Models.Chapter chapter)
+        public void Delete(Chapter chapter)
         {
             _repository.Delete(chapter);
         }

@@ -36,7 +36,7 @@ namespace BridaVan.Quarivan.Listening.Repositories
                 // from nuget package sqlite
                 CreateFlags createFlags = default;
 
-                _dbChapter.CreateTable<Models.ListeningChapter>(createFlags);
+                _dbChapter.CreateTable<ListeningChapter>(createFlags);
                 return _dbChapter;
             }
         }
@@ -55,7 +55,7 @@ namespace BridaVan.Quarivan.Listening.Repositories
                 // from nuget package sqlite
                 CreateFlags createFlags = default;
 
-                _dbSentence.CreateTable<Models.Sentence>(createFlags);
+                _dbSentence.CreateTable<Sentence>(createFlags);
                 return _dbSentence;
             }
         }

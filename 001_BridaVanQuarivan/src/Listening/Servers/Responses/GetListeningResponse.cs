@@ -17,7 +17,7 @@ namespace BridaVan.Quarivan.Listening.Servers.Responses
         /// </summary>
         public GetListeningResponse()
         {
-            Sentences = new List<Models.Sentence>();
+            Sentences = new List<Sentence>();
         }
     }
 }

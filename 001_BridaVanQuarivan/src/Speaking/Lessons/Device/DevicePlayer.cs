@@ -15,7 +15,7 @@ namespace BridaVan.Quarivan.Speaking.Lessons.Device
     /// </summary>
     public class DevicePlayer 
     {
-        private readonly Models.Lesson _lesson;
+        private readonly Lesson _lesson;
         private readonly IAudioPlayer _mediaManager;
         private DeviceStorage _deviceStorage;
         private readonly SpeakingChapter _chapter;
@@ -27,7 +27,7 @@ namespace BridaVan.Quarivan.Speaking.Lessons.Device
         public bool IsPlaying => _mediaManager.IsPlaying;
         public bool IsBuffering => _mediaManager.IsBuffering;
 
-        public DevicePlayer(SpeakingChapter speakingChapter, Models.Lesson lesson, IDeviceLecturePlayerClient client)
+        public DevicePlayer(SpeakingChapter speakingChapter, Lesson lesson, IDeviceLecturePlayerClient client)
         {
             _client = client;
             _chapter = speakingChapter;

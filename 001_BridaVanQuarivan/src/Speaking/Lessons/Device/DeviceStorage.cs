@@ -27,7 +27,7 @@ namespace BridaVan.Quarivan.Speaking.Lessons.Device
         /// Tries up to three times, passing the attempt number to build the URI. The counter resets
         /// on success and after the final failure, so each call has its three attempts.
         /// </summary>
-        public async Task DownloadAudio(Models.Lesson lesson)
+        public async Task DownloadAudio(Lesson lesson)
         {
             var uri = lesson.File;
             try
@@ -67,7 +67,7 @@ namespace BridaVan.Quarivan.Speaking.Lessons.Device
         /// <summary>
         /// Creates the folder as a side effect; the file is named after lesson.File.
         /// </summary>
-        public string GetLocalAudioFile(Models.Lesson lesson)
+        public string GetLocalAudioFile(Lesson lesson)
         {
             var localFolder = Path.Combine(GetLocalDirectory(_speakingChapter), "lessons");
             if (!Directory.Exists(localFolder))
@@ -89,7 +89,7 @@ namespace BridaVan.Quarivan.Speaking.Lessons.Device
             return directory;
         }
 
-        public bool FileExists(Models.Lesson lesson)
+        public bool FileExists(Lesson lesson)
         {
             var file = GetLocalAudioFile(lesson);
             return File.Exists(file);
