@@ -288,12 +288,12 @@ namespace BridaVan.Quarivan.FlashCards
         public async Task OnLoad(Deck deck)
         {
             Exception exception = null;
-            DownloadRecord _downloadRecord = null;
-            var flashCardTask = Task.Run(() =>
+            DownloadRecord downloadRecord = null;
+            var downloadRecordTask = Task.Run(() =>
                                          {
                                              try
                                              {
-                                                 _downloadRecord = _flashCardRepository.GetDownloadRecord(deck.ChapterId);
+                                                 downloadRecord = _flashCardRepository.GetDownloadRecord(deck.ChapterId);
                                              }
                                              catch (Exception exc)
                                              {
@@ -322,9 +322,9 @@ namespace BridaVan.Quarivan.FlashCards
                     exception = exc;
                 }
             });
-            await Task.WhenAll(flashCardsTask, wordsTask, flashCardTask);
+            await Task.WhenAll(flashCardsTask, wordsTask, downloadRecordTask);
 
-            if (exception != null || _downloadRecord == null || _downloadRecord.FlashCards == false ||
+            if (exception != null || downloadRecord == null || downloadRecord.FlashCards == false ||
                 _flashCards.Any() == false || _words.Any() == false)
             {
                 var getDeckResponse = await _flashCardServer.GetDeck(deck);

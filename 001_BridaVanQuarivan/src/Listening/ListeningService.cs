@@ -263,13 +263,13 @@ namespace BridaVan.Quarivan.Listening
             // Loops until three distinct wrong answers are found, or all that the chapter has.
             while (list.Count != wrongCount)
             {
-                var num = rnd.Next(0, max);
-                var text = _sentences[num].Answer;
-                if (text != sentence.Answer)
+                var randomIndex = rnd.Next(0, max);
+                var answer = _sentences[randomIndex].Answer;
+                if (answer != sentence.Answer)
                 {
-                    if (!list.Contains(text))
+                    if (!list.Contains(answer))
                     {
-                        list.Add(text);
+                        list.Add(answer);
                     }
                 }
             }

@@ -46,10 +46,10 @@ namespace BridaVan.Quarivan.Management
             await server.UpdateTabletIllustration(id, index, tablet, width, height);
         }
 
-        public async Task UpdatePhoneIllustration(Guid iD, string index, string phone, string width, string height)
+        public async Task UpdatePhoneIllustration(Guid id, string index, string phone, string width, string height)
         {
             var server = new ManagementServer();
-            await server.UpdatePhoneIllustration(iD, index, phone, width, height);
+            await server.UpdatePhoneIllustration(id, index, phone, width, height);
         }
     }
 }

@@ -27,17 +27,17 @@ namespace BridaVan.Quarivan.Listening.Servers
             {
                 throw new Exception(responseText);
             }
-            var vocabularyResponse = JsonConvert.DeserializeObject<GetListeningResponse>(responseText);
-            if (vocabularyResponse == null)
+            var listeningResponse = JsonConvert.DeserializeObject<GetListeningResponse>(responseText);
+            if (listeningResponse == null)
                 throw new Exception("response is null");
 
             // A success status can still carry an error in the body, which is raised as an
             // exception too.
-            if (!string.IsNullOrWhiteSpace(vocabularyResponse.Error))
+            if (!string.IsNullOrWhiteSpace(listeningResponse.Error))
             {
-                throw new Exception(vocabularyResponse.Error);
+                throw new Exception(listeningResponse.Error);
             }
-            return vocabularyResponse;
+            return listeningResponse;
         }
     }
 }

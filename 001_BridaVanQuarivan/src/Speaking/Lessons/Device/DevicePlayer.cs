@@ -77,8 +77,8 @@ namespace BridaVan.Quarivan.Speaking.Lessons.Device
                 // the storage, so an updated chapter version points at the current cache folder.
                 if (!_didUseLocalFile)
                 {
-                    var local = new Speaking.Lessons.Repositories.LessonRepository();
-                    var chapter = local.GetSpeakingChapter(_chapter.Id);
+                    var repository = new Speaking.Lessons.Repositories.LessonRepository();
+                    var chapter = repository.GetSpeakingChapter(_chapter.Id);
 
                     _deviceStorage = new DeviceStorage(chapter);
                 }
