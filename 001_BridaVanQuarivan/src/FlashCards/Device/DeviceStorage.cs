@@ -11,7 +11,7 @@ namespace BridaVan.Quarivan.FlashCards.Device
     {
         #region Properties
 
-        private int _lessonAttempts;
+        private int _attempts;
 
         #endregion Properties
 
@@ -29,7 +29,7 @@ namespace BridaVan.Quarivan.FlashCards.Device
 
         /// <summary>
         /// Downloads one flashcard's audio and writes it to the chapter's local folder, retrying
-        /// after any failure until three attempts have been made. _lessonAttempts is an instance
+        /// after any failure until three attempts have been made. _attempts is an instance
         /// field, so one DeviceStorage shared across parallel downloads would share the count.
         /// </summary>
         public async Task DownloadAudio(FlashCardChapter flashCardChapter, Deck deck, FlashCard flashCard)
@@ -38,9 +38,9 @@ namespace BridaVan.Quarivan.FlashCards.Device
             {
                 // The attempt number is passed to GetFlashCardAudio, so each retry builds its
                 // source from a different attempt value.
-                _lessonAttempts++;
+                _attempts++;
 
-                var source = Shared.Models.DataStorage.GetFlashCardAudio(_lessonAttempts, deck.Container, flashCard.File);
+                var source = Shared.Models.DataStorage.GetFlashCardAudio(_attempts, deck.Container, flashCard.File);
 
                 using (HttpClient client = new HttpClient())
                 {
@@ -61,7 +61,7 @@ namespace BridaVan.Quarivan.FlashCards.Device
 
                     // Reset after a successful write, so the next card starts counting from
                     // one.
-                    _lessonAttempts = 0;
+                    _attempts = 0;
                 }
             }
             catch (Exception)
@@ -69,13 +69,13 @@ namespace BridaVan.Quarivan.FlashCards.Device
                 // Each retry is a recursive call; with the counter at 1, 2 and 3 this gives three
                 // attempts before the error is tracked, and the counter is reset so the next card
                 // has three attempts too. No exception leaves this method.
-                if (_lessonAttempts < 3)
+                if (_attempts < 3)
                 {
                     await DownloadAudio(flashCardChapter, deck, flashCard);
                 }
                 else
                 {
-                    _lessonAttempts = 0;
+                    _attempts = 0;
                     new Exception().TrackError("failed to download flashcard", flashCard);
                 }
             }

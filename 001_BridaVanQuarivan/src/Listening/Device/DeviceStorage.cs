@@ -16,14 +16,14 @@ namespace BridaVan.Quarivan.Listening.Device
         /// Counts attempts across recursive retries and is passed to DataStorage to choose the URL
         /// for each attempt; it resets to 0 after a success or after the last attempt fails.
         /// </summary>
-        int _lessonAttempts = 0;
+        int _attempts = 0;
         public async Task DownloadAudio(ListeningChapter listeningChapter)
         {
             var url = listeningChapter.File;
             try
             {
-                _lessonAttempts++;
-                url = DataStorage.GetListeningAudio(_lessonAttempts, listeningChapter.File);
+                _attempts++;
+                url = DataStorage.GetListeningAudio(_attempts, listeningChapter.File);
                 var httpClient = new HttpClient();
                 var stream = await httpClient.GetStreamAsync(url);
 
@@ -35,20 +35,20 @@ namespace BridaVan.Quarivan.Listening.Device
                 }
 
                 File.WriteAllBytes(GetLocalAudioFile(listeningChapter), data);
-                _lessonAttempts = 0;
+                _attempts = 0;
             }
             catch (Exception ex)
             {
                 _ = ex; // for crash logs
 
                 // In case the file does not exist on the server or live differently or is temporarily down we check for a few attempts
-                if (_lessonAttempts < 3)
+                if (_attempts < 3)
                 {
                     await DownloadAudio(listeningChapter);
                     return;
                 }
 
-                _lessonAttempts = 0;
+                _attempts = 0;
                 throw new Exception("Failed to download listening file: " + url);
             }
         }

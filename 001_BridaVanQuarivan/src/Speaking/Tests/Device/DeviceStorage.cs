@@ -14,7 +14,7 @@ namespace BridaVan.Quarivan.Speaking.Tests.Device
     /// </summary>
     public class DeviceStorage
     {
-        int _lessonAttempts;
+        int _attempts;
         readonly SpeakingChapter _speakingChapter;
         
         public DeviceStorage(SpeakingChapter speakingChapter)
@@ -30,10 +30,10 @@ namespace BridaVan.Quarivan.Speaking.Tests.Device
         {
             try
             {
-                _lessonAttempts++;
+                _attempts++;
                 // The attempt number is passed with the file name, so each retry may ask for a
                 // different source.
-                var uri = DataStorage.GetSpeakingTestAudio(_lessonAttempts, test.File);
+                var uri = DataStorage.GetSpeakingTestAudio(_attempts, test.File);
                 var httpClient = new HttpClient();
                 var stream = await httpClient.GetStreamAsync(uri);
                 
@@ -47,17 +47,17 @@ namespace BridaVan.Quarivan.Speaking.Tests.Device
                 // The whole file is buffered in memory and written in one go, so FileExists is
                 // never true for a half-written file.
                 File.WriteAllBytes(GetLocalAudioFile(test), bytes);
-                _lessonAttempts = 0;
+                _attempts = 0;
             }
             catch (Exception e)
             {
-                if (_lessonAttempts < 3)
+                if (_attempts < 3)
                 {
                     await DownloadAudio(test);
                 }
                 else
                 {
-                    _lessonAttempts = 0;
+                    _attempts = 0;
                     throw new Exception("Failed to download speaking test file: " + test.File);
                 }
             }
@@ -78,15 +78,15 @@ namespace BridaVan.Quarivan.Speaking.Tests.Device
         
         string GetLocalDirectory(SpeakingChapter speakingChapter)
         {
-            var localFileName = DataStorage.GetChapter(speakingChapter.Id);
-            var speakingFilePath = Path.Combine(localFileName, "speaking");
-            speakingFilePath = Path.Combine(speakingFilePath, speakingChapter.Version.ToString());
+            var chapterDirectory = DataStorage.GetChapter(speakingChapter.Id);
+            var speakingDirectory = Path.Combine(chapterDirectory, "speaking");
+            speakingDirectory = Path.Combine(speakingDirectory, speakingChapter.Version.ToString());
             
-            if (!Directory.Exists(speakingFilePath))
+            if (!Directory.Exists(speakingDirectory))
             {
-                Directory.CreateDirectory(speakingFilePath);
+                Directory.CreateDirectory(speakingDirectory);
             }
-            return speakingFilePath;
+            return speakingDirectory;
         }
 
         public bool FileExists(Test test)
