@@ -23,11 +23,11 @@ namespace Quarivan.Tests
             try
             {
                 CultureInfo.CurrentUICulture = new CultureInfo("es-MX");
-                Assert.Equal(TaughtIn.Spanish, new CurriculaService().GeUserSettings().TaughtIn);
+                Assert.Equal(TaughtIn.Spanish, new CurriculaService().GetUserSettings().TaughtIn);
 
                 TestData.NewFolder();
                 CultureInfo.CurrentUICulture = new CultureInfo("fr-FR");
-                Assert.Equal(TaughtIn.English, new CurriculaService().GeUserSettings().TaughtIn);
+                Assert.Equal(TaughtIn.English, new CurriculaService().GetUserSettings().TaughtIn);
             }
             finally
             {
@@ -40,7 +40,7 @@ namespace Quarivan.Tests
             service.SetLastCourse(new Course(TargetLanguage.Italian, TaughtIn.English));
 
             // a new service reads what the last one stored
-            var settings = new CurriculaService().GeUserSettings();
+            var settings = new CurriculaService().GetUserSettings();
             Assert.Equal(TaughtIn.Spanish, settings.TaughtIn);
             Assert.Equal(new Course(TargetLanguage.French, TaughtIn.Spanish).Id, settings.LastSpanishCourseId);
             Assert.Equal(new Course(TargetLanguage.Italian, TaughtIn.English).Id, settings.LastEnglishCourseId);

@@ -77,7 +77,7 @@ namespace Quarivan.Tests
             Assert.Contains("01 Maison", Screen.Row(screen, 0));
             Assert.DoesNotContain("Villa", screen);
             Assert.False(CrossMediaManager.Current.IsPlaying());
-            var course = Course.GetCourse(new CurriculaService().GeUserSettings().LastEnglishCourseId);
+            var course = Course.GetCourse(new CurriculaService().GetUserSettings().LastEnglishCourseId);
             Assert.Equal(TargetLanguage.French, course.TargetLanguage);
         }
 

@@ -35,7 +35,7 @@ namespace Quarivan.Tests
             phone.Execute("back");
             Assert.Equal(2, Row("SpanishUniversityButton"));
             Assert.Equal(4, Row("EnglishUniversityButton"));
-            Assert.Equal(TaughtIn.Spanish, new CurriculaService().GeUserSettings().TaughtIn);
+            Assert.Equal(TaughtIn.Spanish, new CurriculaService().GetUserSettings().TaughtIn);
         }
 
         [Fact]
@@ -51,7 +51,7 @@ namespace Quarivan.Tests
             phone.Execute("tap I speak English");
             Assert.Contains("[page] ChaptersPage \"Italian\"", phone.Execute("tap ItalianButton"));
 
-            var settings = new CurriculaService().GeUserSettings();
+            var settings = new CurriculaService().GetUserSettings();
             Assert.Equal(new Course(TargetLanguage.English, TaughtIn.Spanish).Id, settings.LastSpanishCourseId);
             Assert.Equal(new Course(TargetLanguage.Italian, TaughtIn.English).Id, settings.LastEnglishCourseId);
         }

@@ -210,7 +210,7 @@ namespace BridaVan.Quarivan.Curricula
         /// Returns the stored settings, or creates and saves them on first use: Spanish when the
         /// device UI language is "es", English otherwise.
         /// </summary>
-        public UserSettings GeUserSettings()
+        public UserSettings GetUserSettings()
         {
             var userSettings = _sharedRepository.GetUserSettings();
 

@@ -44,7 +44,7 @@ namespace BridaVan.Quarivan.Client.Phone.Curricula
             androidHelper.UpdateStatusBar(new RGBColor(RGBColor.Selected.Color2), true);
             var iOSHelper = new iOSStatusBarHelper();
             iOSHelper.UpdateStatusBar(true);
-            if (_service.GeUserSettings().TaughtIn == TaughtIn.English)
+            if (_service.GetUserSettings().TaughtIn == TaughtIn.English)
             {
                 // The XAML puts Spanish in row 2 (top) and English in row 4; swapping the rows
                 // shows the last chosen language on top. Row 3 is the fixed 27-unit gap between

@@ -133,7 +133,7 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists
             // When none is recorded, it falls back to Roman Latin.
             _curriculaService = new CurriculaService();
 
-            var userSettings = _curriculaService.GeUserSettings();
+            var userSettings = _curriculaService.GetUserSettings();
 
             _taughtIn = userSettings.TaughtIn;
 

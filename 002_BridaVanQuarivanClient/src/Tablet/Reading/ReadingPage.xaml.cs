@@ -77,7 +77,7 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
             ItalianFlagImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.ItalianFlag.png");
             AmericanFlagImage.Source = ImageSource.FromResource("BridaVan.Quarivan.Client.Images.AmericanFlag.png");
 
-            var settings = _curriculaService.GeUserSettings();
+            var settings = _curriculaService.GetUserSettings();
             _taughtIn = settings.TaughtIn;
             // A stored size below the slider minimum, such as 0 when nothing was saved, is ignored
             // and the slider keeps its XAML default.
