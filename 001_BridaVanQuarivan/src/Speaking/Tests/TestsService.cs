@@ -394,7 +394,7 @@ namespace BridaVan.Quarivan.Speaking.Tests
         /// <summary>
         /// Plays the success sound.
         /// </summary>
-        public void PlayWrite()
+        public void PlayRight()
         {
             _soundPlayer.PlayRight();
         }

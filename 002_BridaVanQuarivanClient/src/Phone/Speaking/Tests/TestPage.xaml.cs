@@ -478,7 +478,7 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
 
         private async Task OnAnsweredCorrectly()
         {
-            _service.PlayWrite();
+            _service.PlayRight();
             SuccessView.IsVisible = true;
             await SuccessView.FadeTo(1, 250, Easing.SinOut);
             await Task.Delay(500);
