@@ -35,19 +35,19 @@ namespace BridaVan.Quarivan.Shared.Device
 
             // Starts empty so the catch block can still build its report when
             // GetInstalledLanguages throws.
-            IEnumerable<CrossLocale> locals = new List<CrossLocale>();
+            IEnumerable<CrossLocale> locales = new List<CrossLocale>();
             try {
 
-                locals = await CrossTextToSpeech.Current.GetInstalledLanguages();
+                locales = await CrossTextToSpeech.Current.GetInstalledLanguages();
 
                 CrossLocale localeFrench;
                 // First throws when nothing matches. That exception sends the search to the looser
                 // match below. If the looser match also finds nothing, the outer catch reports it
                 // and the method returns false.
                 try {
-                    localeFrench = locals.First(x => x.Language == "fr-FR" || (x.Language == "fr" && x.Country == "FR"));
+                    localeFrench = locales.First(x => x.Language == "fr-FR" || (x.Language == "fr" && x.Country == "FR"));
                 } catch {
-                    localeFrench = locals.First(x => x.Language == "fra" || x.Language.ToLower().StartsWith("fr"));
+                    localeFrench = locales.First(x => x.Language == "fra" || x.Language.ToLower().StartsWith("fr"));
                 }
                 // Builds a new locale from the matched voice's display name, country and language
                 // before passing it to Speak.
@@ -68,7 +68,7 @@ namespace BridaVan.Quarivan.Shared.Device
                 // Maps each installed voice's display name to its language for the error report. A
                 // display name seen more than once keeps its first language.
                 var dict = new Dictionary<string, string>();
-                foreach (var locale in locals) {
+                foreach (var locale in locales) {
                     if (!dict.ContainsKey(locale.DisplayName)) {
                         dict.Add(locale.DisplayName, locale.Language);
                     }
@@ -86,25 +86,25 @@ namespace BridaVan.Quarivan.Shared.Device
         public async Task<bool> SpeakEnglish(string text)
         {
 
-            IEnumerable<CrossLocale> locals = new List<CrossLocale>();
+            IEnumerable<CrossLocale> locales = new List<CrossLocale>();
             try
             {
 
-                locals = await CrossTextToSpeech.Current.GetInstalledLanguages();
+                locales = await CrossTextToSpeech.Current.GetInstalledLanguages();
 
-                CrossLocale localeEnglist;
+                CrossLocale localeEnglish;
                 try
                 {
-                    localeEnglist = locals.First(x => x.Language == "en-US" || (x.Language == "en"));
+                    localeEnglish = locales.First(x => x.Language == "en-US" || (x.Language == "en"));
                 }
                 catch
                 {
-                    localeEnglist = locals.First(x => x.Language == "en-US" || x.Language == "en" || x.Language == "eng" || x.Language.ToLower().StartsWith("en"));
+                    localeEnglish = locales.First(x => x.Language == "en-US" || x.Language == "en" || x.Language == "eng" || x.Language.ToLower().StartsWith("en"));
                 }
                 var locale = new CrossLocale {
-                    DisplayName = localeEnglist.DisplayName,
-                    Country = localeEnglist.Country,
-                    Language = localeEnglist.Language
+                    DisplayName = localeEnglish.DisplayName,
+                    Country = localeEnglish.Country,
+                    Language = localeEnglish.Language
                 };
 
                 _cancellationTokenSource = new CancellationTokenSource();
@@ -117,7 +117,7 @@ namespace BridaVan.Quarivan.Shared.Device
             {
 
                 var dict = new Dictionary<string, string>();
-                foreach (var locale in locals)
+                foreach (var locale in locales)
                 {
                     if (!dict.ContainsKey(locale.DisplayName))
                     {
@@ -138,16 +138,16 @@ namespace BridaVan.Quarivan.Shared.Device
         public async Task<bool> SpeakItalian(string text)
         {
 
-            IEnumerable<CrossLocale> locals = new List<CrossLocale>();
+            IEnumerable<CrossLocale> locales = new List<CrossLocale>();
             try {
 
-                locals = await CrossTextToSpeech.Current.GetInstalledLanguages();
+                locales = await CrossTextToSpeech.Current.GetInstalledLanguages();
 
                 CrossLocale localeItalian;
                 try {
-                    localeItalian = locals.First(x => x.Language == "ita" || x.Language == "it");
+                    localeItalian = locales.First(x => x.Language == "ita" || x.Language == "it");
                 } catch {
-                    localeItalian = locals.First(x => x.Language == "it-IT" || x.Language == "it" || x.Language == "ita" || x.Language.ToLower().StartsWith("it"));
+                    localeItalian = locales.First(x => x.Language == "it-IT" || x.Language == "it" || x.Language == "ita" || x.Language.ToLower().StartsWith("it"));
                 }
                 var locale = new CrossLocale {
                     DisplayName = localeItalian.DisplayName,
@@ -163,7 +163,7 @@ namespace BridaVan.Quarivan.Shared.Device
             } catch (Exception ex) {
 
                 var dict = new Dictionary<string, string>();
-                foreach (var locale in locals)
+                foreach (var locale in locales)
                 {
                     if (!dict.ContainsKey(locale.DisplayName))
                     {
@@ -201,20 +201,20 @@ namespace BridaVan.Quarivan.Shared.Device
         public async Task<bool> SpeakSpanish(string text)
         {
 
-            IEnumerable<CrossLocale> locals = new List<CrossLocale>();
+            IEnumerable<CrossLocale> locales = new List<CrossLocale>();
             try
             {
 
-                locals = await CrossTextToSpeech.Current.GetInstalledLanguages();
+                locales = await CrossTextToSpeech.Current.GetInstalledLanguages();
 
                 CrossLocale localeSpanish;
                 try
                 {
-                    localeSpanish = locals.First(x => x.Language == "es-MX" || (x.Language == "es" && x.Country == "MX"));
+                    localeSpanish = locales.First(x => x.Language == "es-MX" || (x.Language == "es" && x.Country == "MX"));
                 }
                 catch
                 {
-                    localeSpanish = locals.First(x => x.Language == "es-ES" || (x.Language == "es" && x.Country == "ES"));
+                    localeSpanish = locales.First(x => x.Language == "es-ES" || (x.Language == "es" && x.Country == "ES"));
                 }
                 var locale = new CrossLocale
                 {
@@ -232,7 +232,7 @@ namespace BridaVan.Quarivan.Shared.Device
             catch (Exception ex)
             {
                 var dict = new Dictionary<string, string>();
-                foreach (var locale in locals)
+                foreach (var locale in locales)
                 {
                     if (!dict.ContainsKey(locale.DisplayName))
                     {
