@@ -52,19 +52,19 @@ namespace BridaVan.Quarivan.Reading.Device
                 // up.
                 if (!_didUseLocalFile)
                 {
-                    var movie = string.Empty;
+                    var source = string.Empty;
 
                     if (_deviceStorage.FileExists(_readingChapter))
                     {
-                        movie = _deviceStorage.GetLocalAudioFile(_readingChapter);
+                        source = _deviceStorage.GetLocalAudioFile(_readingChapter);
                         _didUseLocalFile = true;
                     }
                     else
                     {
-                        movie = DataStorage.GetReadingAudioRandom(_readingChapter.File);
+                        source = DataStorage.GetReadingAudioRandom(_readingChapter.File);
                     }
 
-                    _player.Play(movie, word.StartsAt, length);
+                    _player.Play(source, word.StartsAt, length);
                 }
                 else
                 {

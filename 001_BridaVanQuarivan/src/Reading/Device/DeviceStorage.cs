@@ -26,10 +26,10 @@ namespace BridaVan.Quarivan.Reading.Device
             {
                 _readingAudioAttempt++;
 
-                var readingSongUrl = DataStorage.GetReadingAudio(_readingAudioAttempt, readingChapter.File);
+                var readingAudioUrl = DataStorage.GetReadingAudio(_readingAudioAttempt, readingChapter.File);
 
                 HttpClient httpClient = new HttpClient();
-                var stream = await httpClient.GetStreamAsync(readingSongUrl);
+                var stream = await httpClient.GetStreamAsync(readingAudioUrl);
 
                 byte[] buffer;
 
@@ -122,13 +122,13 @@ namespace BridaVan.Quarivan.Reading.Device
         /// </summary>
         private string GetLocalDirectory(ReadingChapter readingChapter)
         {
-            var localDirecotry = Path.Combine(DataStorage.GetChapter(readingChapter.Id), "reading");
-            localDirecotry = Path.Combine(localDirecotry, readingChapter.Version.ToString());
+            var localDirectory = Path.Combine(DataStorage.GetChapter(readingChapter.Id), "reading");
+            localDirectory = Path.Combine(localDirectory, readingChapter.Version.ToString());
 
-            if (!Directory.Exists(localDirecotry))
-                Directory.CreateDirectory(localDirecotry);
+            if (!Directory.Exists(localDirectory))
+                Directory.CreateDirectory(localDirectory);
                         
-            return localDirecotry;
+            return localDirectory;
         }
 
         public string GetLocalAudioFile(ReadingChapter readingChapter)

@@ -81,8 +81,8 @@ namespace BridaVan.Quarivan.Reading.Device
             // path lookups.
             if (!_didUseLocalFile)
             {
-                var storage = new ReadingRepository();
-                var localResult = storage.GetReadingChapter(_readingChapter.Id);
+                var repository = new ReadingRepository();
+                var localResult = repository.GetReadingChapter(_readingChapter.Id);
 
                 if (localResult != null)
                 {
