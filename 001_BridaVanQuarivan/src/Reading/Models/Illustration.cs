@@ -76,7 +76,7 @@ namespace BridaVan.Quarivan.Reading.Models
             // display gives 540. The result is in physical display units, not points. An unset 0
             // returns 0.
             if (width < 1)
-                return DeviceDisplay.MainDisplayInfo.Width * width; ;
+                return DeviceDisplay.MainDisplayInfo.Width * width;
 
             return width;
         }

@@ -75,7 +75,7 @@ namespace BridaVan.Quarivan.Speaking.Lessons.Device
                 Directory.CreateDirectory(localFolder);
             }
 
-            return Path.Combine(localFolder, lesson.File); ;
+            return Path.Combine(localFolder, lesson.File);
         }
         
         private string GetLocalDirectory(SpeakingChapter speakingChapter)
