@@ -368,9 +368,9 @@ namespace BridaVan.Quarivan.FlashCards
             await _textToSpeech.Ask(_course, FlashCard);
         }
 
-        public async Task<bool> Pronounce(Word wordViewWord)
+        public async Task<bool> Pronounce(Word word)
         {
-            return await _textToSpeech.Speak(_course, wordViewWord.Target);
+            return await _textToSpeech.Speak(_course, word.Target);
         }
 
         public void Pause()
