@@ -91,7 +91,7 @@ namespace BridaVan.Quarivan.Reading.Device
 
                 _readingImageAttempt = 0;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 if (_readingImageAttempt < 3)
                 {

@@ -49,7 +49,7 @@ namespace BridaVan.Quarivan.Speaking.Tests.Device
                 File.WriteAllBytes(GetLocalAudioFile(test), bytes);
                 _attempts = 0;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 if (_attempts < 3)
                 {
