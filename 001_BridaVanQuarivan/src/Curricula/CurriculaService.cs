@@ -73,9 +73,7 @@ namespace BridaVan.Quarivan.Curricula
         {
             var server = new Curricula.Servers.CurriculaServer();
 
-            var serverChapters = await server.GetChapters(course.Id);
-
-            var chapters = serverChapters;
+            var chapters = await server.GetChapters(course.Id);
 
             // order so that the comparison will work as the database is in order
             if (chapters.Any())
@@ -181,7 +179,7 @@ namespace BridaVan.Quarivan.Curricula
                 return;
             }
 
-            var listeningService = new Listening.ListeningService(_course, chapter);
+            var listeningService = new ListeningService(_course, chapter);
             await listeningService.Download();
         }
 
@@ -192,7 +190,7 @@ namespace BridaVan.Quarivan.Curricula
                 return;
             }
 
-            var speakingService = new Speaking.Chapters.DownloadService();
+            var speakingService = new DownloadService();
             await speakingService.DownloadChapter(chapter.Id);
         }
 
@@ -212,7 +210,7 @@ namespace BridaVan.Quarivan.Curricula
         /// Returns the stored settings, or creates and saves them on first use: Spanish when the
         /// device UI language is "es", English otherwise.
         /// </summary>
-        public UserSettings GeUserSettings()
+        public UserSettings GetUserSettings()
         {
             var userSettings = _sharedRepository.GetUserSettings();
 

@@ -242,8 +242,7 @@ namespace BridaVan.Quarivan.FlashCards
             // again on every call.
             if (!decks.Any())
             {
-                var decksFromServer = await _flashCardServer.GetDecks(chapter);
-                decks = decksFromServer;
+                decks = await _flashCardServer.GetDecks(chapter);
             }
 
             // A repository error is rethrown only after every task has finished, even when the
@@ -289,12 +288,12 @@ namespace BridaVan.Quarivan.FlashCards
         public async Task OnLoad(Deck deck)
         {
             Exception exception = null;
-            DownloadRecord _downloadRecord = null;
-            var flashCardTask = Task.Run(() =>
+            DownloadRecord downloadRecord = null;
+            var downloadRecordTask = Task.Run(() =>
                                          {
                                              try
                                              {
-                                                 _downloadRecord = _flashCardRepository.GetDownloadRecord(deck.ChapterId);
+                                                 downloadRecord = _flashCardRepository.GetDownloadRecord(deck.ChapterId);
                                              }
                                              catch (Exception exc)
                                              {
@@ -323,9 +322,9 @@ namespace BridaVan.Quarivan.FlashCards
                     exception = exc;
                 }
             });
-            await Task.WhenAll(flashCardsTask, wordsTask, flashCardTask);
+            await Task.WhenAll(flashCardsTask, wordsTask, downloadRecordTask);
 
-            if (exception != null || _downloadRecord == null || _downloadRecord.FlashCards == false ||
+            if (exception != null || downloadRecord == null || downloadRecord.FlashCards == false ||
                 _flashCards.Any() == false || _words.Any() == false)
             {
                 var getDeckResponse = await _flashCardServer.GetDeck(deck);
@@ -369,9 +368,9 @@ namespace BridaVan.Quarivan.FlashCards
             await _textToSpeech.Ask(_course, FlashCard);
         }
 
-        public async Task<bool> Pronounce(Word wordViewWord)
+        public async Task<bool> Pronounce(Word word)
         {
-            return await _textToSpeech.Speak(_course, wordViewWord.Target);
+            return await _textToSpeech.Speak(_course, word.Target);
         }
 
         public void Pause()
@@ -477,7 +476,7 @@ namespace BridaVan.Quarivan.FlashCards
             }
             // Reference comparison, so an equal but different card object does not count as last.
             // This is why the card is looked up again first.
-            if ((object)FlashCard == (object)_flashCards[_flashCards.Count - 1])
+            if (FlashCard == _flashCards[_flashCards.Count - 1])
             {
                 return false;
             }

@@ -15,7 +15,7 @@ namespace BridaVan.Quarivan.Speaking.Lessons.Device
     /// </summary>
     public class DevicePlayer 
     {
-        private readonly Models.Lesson _lesson;
+        private readonly Lesson _lesson;
         private readonly IAudioPlayer _mediaManager;
         private DeviceStorage _deviceStorage;
         private readonly SpeakingChapter _chapter;
@@ -27,7 +27,7 @@ namespace BridaVan.Quarivan.Speaking.Lessons.Device
         public bool IsPlaying => _mediaManager.IsPlaying;
         public bool IsBuffering => _mediaManager.IsBuffering;
 
-        public DevicePlayer(SpeakingChapter speakingChapter, Models.Lesson lesson, IDeviceLecturePlayerClient client)
+        public DevicePlayer(SpeakingChapter speakingChapter, Lesson lesson, IDeviceLecturePlayerClient client)
         {
             _client = client;
             _chapter = speakingChapter;
@@ -77,8 +77,8 @@ namespace BridaVan.Quarivan.Speaking.Lessons.Device
                 // the storage, so an updated chapter version points at the current cache folder.
                 if (!_didUseLocalFile)
                 {
-                    var local = new Speaking.Lessons.Repositories.LessonRepository();
-                    var chapter = local.GetSpeakingChapter(_chapter.Id);
+                    var repository = new Speaking.Lessons.Repositories.LessonRepository();
+                    var chapter = repository.GetSpeakingChapter(_chapter.Id);
 
                     _deviceStorage = new DeviceStorage(chapter);
                 }
