@@ -1,7 +1,7 @@
-// Out of the build (see the csproj and the README): members of ReadingPage.5.xaml.cs that come from
-// another version of the app. They register with xControls and a userProfileView and answer
-// IDeviceStoryPlayer callbacks with a currentTitle, none of which exist in this app, and nothing
-// here calls them.
+// Out of the build (see the csproj and the README): members of ReadingPage.Constructor.cs that
+// come from another version of the app. They register with xControls and a userProfileView and
+// answer IDeviceStoryPlayer callbacks with a currentTitle, none of which exist in this app, and
+// nothing here calls them.
 using BridaVan.Quarivan.Client.Shared.Controllers;
 using BridaVan.Quarivan.Client.Tablet.Reading.CellViewModels;
 using BridaVan.Quarivan.Client.Texts;
