@@ -1,10 +1,12 @@
 using BridaVan.Quarivan.Client.Shared.Controllers;
+using BridaVan.Quarivan.Shared.Device;
+using BridaVan.Quarivan.Speaking.Tests.Device;
 using FFImageLoading.Forms;
 using Xamarin.Forms;
 
 namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
 {
-	public partial class TestPage : ContentPage, global::BridaVan.Quarivan.Shared.Device.ISpeechRecognitionParent, global::BridaVan.Quarivan.Speaking.Tests.Device.IDevicePlayerClient
+	public partial class TestPage : ContentPage, ISpeechRecognitionParent, IDevicePlayerClient
 	{
 		private Grid RootView, MediaPlayerView, Header, BackButton, TeacherGrid, RecordButton, RecordStopButton, SuccessView, FailedView;
 		private Image TeacherImage;
