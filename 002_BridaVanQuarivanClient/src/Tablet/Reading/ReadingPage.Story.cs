@@ -44,7 +44,7 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
                     HorizontalOptions = LayoutOptions.Center,
                     Text = _chapter.Title,
                     TextColor = Color.FromHex("#1A3248"),
-                    FontSize = (int)FontSize.ThirtyTwo,
+                    FontSize = FontSize.ThirtyTwo,
                 };
 
                 ParagraphWordsContent.Children.Add(title);
@@ -115,7 +115,7 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
                     HorizontalTextAlignment = TextAlignment.Center,
                     HorizontalOptions = LayoutOptions.Center,
                     TextColor = Color.FromHex("#1A3248"),
-                    FontSize = (int)FontSize.Sixteen,
+                    FontSize = FontSize.Sixteen,
                     Margin = new Thickness(0, 12, 0, 24),
                 };
 
@@ -182,7 +182,7 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
                 ParagraphWordsContent.Children.Add(wordsContainer);
 
                 // Progress is a fraction from 0 to 1, for example paragraph 3 of 12 gives 0.25.
-                LoadingProgress = (double)_paragraph / Convert.ToDouble(_numberOfParagraphs);
+                LoadingProgress = _paragraph / Convert.ToDouble(_numberOfParagraphs);
             });
 
             return true;
