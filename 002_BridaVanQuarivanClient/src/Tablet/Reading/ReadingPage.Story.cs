@@ -548,7 +548,7 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
                         }
                         else
                         {
-                            CrashesExtension.TrackError(ex, "Chapter", _chapter);
+                            ex.TrackError("Chapter", _chapter);
 
                             if (_numberOfParagraphs < 1)
                             {

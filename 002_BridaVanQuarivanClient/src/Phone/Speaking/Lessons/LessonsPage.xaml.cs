@@ -159,7 +159,7 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Lessons
           if (taskException.Message.Contains(App.NoInternetErrorMessage)) {
             await DisplayAlert(App.Name, _text.NoInternetConnection, _text.Close); 
           } else {
-            CrashesExtension.TrackError(taskException, "Chapter", _speakingChapter);
+            taskException.TrackError("Chapter", _speakingChapter);
             await DisplayAlert(App.Name, _text.UnexpectedError, _text.Okay); 
           }
           await Navigation.PopAsync();
