@@ -26,7 +26,7 @@ namespace BridaVan.Quarivan.Client.Phone.Curricula
 public partial class ChaptersPage : ContentPage
 {
 #region Native
-public double StatusBarHeight => Device.RuntimePlatform == "iOS" ? 35 : 0;
+public double StatusBarHeight => Device.RuntimePlatform == Device.iOS ? 35 : 0;
 #endregion
 #region Themes
 public FontSize FontSize => FontSize.Instance;
@@ -85,7 +85,7 @@ NavigationPage.SetHasNavigationBar(this, false);
 var grBackButton = new TapGestureRecognizer();
 grBackButton.Tapped += (sender, e) => Navigation.PopAsync(true);
 BackButton.GestureRecognizers.Add(grBackButton);
-BackButton.IsVisible = Device.RuntimePlatform == "iOS";
+BackButton.IsVisible = Device.RuntimePlatform == Device.iOS;
 
 var grShareButton = new TapGestureRecognizer();
 grShareButton.Tapped += ShareButton_Tapped;
