@@ -78,7 +78,7 @@ public ChaptersPage(Course course)
 InitializeComponent();
 
 Title = course.Title;
-_text = BridaVan.Quarivan.Client.Texts.Text.Instance;
+_text = Text.Instance;
 _course = course;
 NavigationPage.SetHasNavigationBar(this, false);
 
@@ -260,12 +260,12 @@ if (chapterButton.Chapter.Speaking)
 {
 var speakingChapter = _service.GetSpeakingChapter(chapterButton.Chapter);
 await Navigation.PushAsync(
-new BridaVan.Quarivan.Client.Phone.Speaking.Lessons.LessonsPage(
+new LessonsPage(
 _course, speakingChapter, chapterButton.Chapter.Title), true);
 }
 else if (chapterButton.Chapter.FlashCards)
 await Navigation.PushAsync(
-new BridaVan.Quarivan.Client.Phone.FlashCards.Decks.DecksPage(_course, chapterButton.Chapter), true);
+new DecksPage(_course, chapterButton.Chapter), true);
 else
 await DisplayAlert(App.Name, _text.ComingSoon, _text.Okay);
 }
@@ -273,7 +273,7 @@ await DisplayAlert(App.Name, _text.ComingSoon, _text.Okay);
 if (chapterButton.ChapterItem == ChapterItem.Reading)
 {
 if (chapterButton.Chapter.Reading)
-await Navigation.PushAsync(new BridaVan.Quarivan.Client.Phone.Reading.ReadingPage(_course,
+await Navigation.PushAsync(new ReadingPage(_course,
 chapterButton.Chapter), true);
 else await DisplayAlert(App.Name, _text.ComingSoon, _text.Okay);
 }
@@ -281,7 +281,7 @@ else await DisplayAlert(App.Name, _text.ComingSoon, _text.Okay);
 if (chapterButton.ChapterItem == ChapterItem.Listening)
 {
 if (chapterButton.Chapter.Listening)
-await Navigation.PushAsync(new BridaVan.Quarivan.Client.Phone.Listening.ListeningPage(_course,
+await Navigation.PushAsync(new ListeningPage(_course,
 chapterButton.Chapter), true);
 else await DisplayAlert(App.Name, _text.ComingSoon, _text.Okay);
 }
