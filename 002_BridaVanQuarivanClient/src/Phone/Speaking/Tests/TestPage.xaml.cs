@@ -22,7 +22,7 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
     public partial class TestPage : ContentPage, ISpeechRecognitionParent, IDevicePlayerClient
     {
         private readonly TestsService _service;
-        private readonly Client.Texts.IText _text;
+        private readonly IText _text;
         private bool _isActivePage = false;
         private bool _isLoading;
         private bool _busy;
@@ -31,8 +31,8 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
         private bool _isAnimatingRecordButton;
 
         public double StatusBarHeight => Device.RuntimePlatform == Device.iOS ? 35 : 0;
-        public Client.Themes.FontSize FontSize => Client.Themes.FontSize.Instance;
-        public Client.Themes.Icons Icons { get; }
+        public FontSize FontSize => FontSize.Instance;
+        public Icons Icons { get; }
         public bool Busy
         {
             get => _busy;
@@ -54,9 +54,9 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
             _service = new TestsService(this, this, course, chapter, test);
             // Keeps the display awake while questions play and answers are recorded.
             DeviceDisplay.KeepScreenOn = true;
-            _text = Texts.Text.Instance;
+            _text = Text.Instance;
             NavigationPage.SetHasNavigationBar(this, false);
-            Icons = new Client.Themes.Icons();
+            Icons = new Icons();
             Title = title;
             // The XAML binds to the page itself, for example to Busy, FontSize and Icons.
             BindingContext = this;
