@@ -20,12 +20,12 @@ namespace BridaVan.Quarivan.Client.Phone.Curricula
             NavigationPage.SetHasNavigationBar(this, false);
             // The XAML binds to StatusBarHeight and FontSize on this page itself.
             BindingContext = this;
-            var gesture1 = new TapGestureRecognizer();
-            gesture1.Tapped += SpanishUniversity_ButtonTapped;
-            SpanishUniversityButton.GestureRecognizers.Add(gesture1);
-            var gesture2 = new TapGestureRecognizer();
-            gesture2.Tapped += EnglishUniversity_ButtonTapped;
-            EnglishUniversityButton.GestureRecognizers.Add(gesture2);
+            var spanishUniversityTap = new TapGestureRecognizer();
+            spanishUniversityTap.Tapped += SpanishUniversity_ButtonTapped;
+            SpanishUniversityButton.GestureRecognizers.Add(spanishUniversityTap);
+            var englishUniversityTap = new TapGestureRecognizer();
+            englishUniversityTap.Tapped += EnglishUniversity_ButtonTapped;
+            EnglishUniversityButton.GestureRecognizers.Add(englishUniversityTap);
             _service = new CurriculaService();
         }
 

@@ -127,7 +127,7 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Lessons
       // task catches its own error, so WhenAll itself does not throw.
       Exception taskException = null;
 
-      var task1 = Task.Run(async () => 
+      var lessonsTask = Task.Run(async () => 
       {
         try {
           lessons = await _lessonsService.GetLessons();
@@ -135,7 +135,7 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Lessons
           taskException = ex;
         }
       });
-      var task2 = Task.Run(async () =>
+      var testsTask = Task.Run(async () =>
       {
         try {
           tests = await  _testsService.GetTests();
@@ -144,7 +144,7 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Lessons
         }
       });
 
-      await Task.WhenAll(task1, task2);
+      await Task.WhenAll(lessonsTask, testsTask);
 
       Busy = false;
 

@@ -256,19 +256,19 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
             _state = _service.State;
             Device.BeginInvokeOnMainThread(async () =>
             {
-                Task task1 = null;
-                Task task2 = null;
+                Task teacherFade = null;
+                Task pronunciatorFade = null;
                 if (_state == TestState.IsCorrectingStudent)
                 {
-                    task1 = TeacherImage.FadeTo(0, 250, Easing.SinInOut);
-                    task2 = PronunciatorImage.FadeTo(1, 250, Easing.SinInOut);
+                    teacherFade = TeacherImage.FadeTo(0, 250, Easing.SinInOut);
+                    pronunciatorFade = PronunciatorImage.FadeTo(1, 250, Easing.SinInOut);
                 }
                 else
                 {
-                    task1 = TeacherImage.FadeTo(1, 250, Easing.SinInOut);
-                    task2 = PronunciatorImage.FadeTo(0, 250, Easing.SinInOut);
+                    teacherFade = TeacherImage.FadeTo(1, 250, Easing.SinInOut);
+                    pronunciatorFade = PronunciatorImage.FadeTo(0, 250, Easing.SinInOut);
                 }
-                await Task.WhenAll(task1, task2);
+                await Task.WhenAll(teacherFade, pronunciatorFade);
             });
         }
 
@@ -307,12 +307,12 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
 
             if(Device.RuntimePlatform == Device.iOS)
             {
-                var status1 = await Permissions.CheckStatusAsync<Permissions.Microphone>();
-                if (status1 != PermissionStatus.Granted)
+                var microphoneStatus = await Permissions.CheckStatusAsync<Permissions.Microphone>();
+                if (microphoneStatus != PermissionStatus.Granted)
                 {
-                    status1 = await Permissions.RequestAsync<Permissions.Microphone>();
+                    microphoneStatus = await Permissions.RequestAsync<Permissions.Microphone>();
                 }
-                if (status1 != PermissionStatus.Granted && status1 != PermissionStatus.Unknown)
+                if (microphoneStatus != PermissionStatus.Granted && microphoneStatus != PermissionStatus.Unknown)
                 {
                     await DisplayAlert(App.Name, _text.MicrophoneIsRequired, _text.Close);
                     return;
@@ -404,12 +404,12 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
 
             if (correct > 0)
             {
-                var p1 = Math.Round(correct / total * 100M);
-                if (p1 < 10)
+                var passedPercent = Math.Round(correct / total * 100M);
+                if (passedPercent < 10)
                 {
                     imagePassedPercent = "00";
                 }
-                else if (p1 < 100)
+                else if (passedPercent < 100)
                 {
                     imagePassedPercent = "0";
                 }
@@ -419,17 +419,17 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
                 }
                 // The percent is rounded first (halves to even), so the padding fits its digits:
                 // 2 of 21 (9.5 %) gives "010".
-                imagePassedPercent += Convert.ToInt16(p1).ToString();
+                imagePassedPercent += Convert.ToInt16(passedPercent).ToString();
             }
 
             if (failed > 0)
             {
-                var p2 = Math.Round(failed / total * 100M);
-                if (p2 < 10)
+                var failedPercent = Math.Round(failed / total * 100M);
+                if (failedPercent < 10)
                 {
                     imageFailedPercent = "00";
                 }
-                else if (p2 < 100)
+                else if (failedPercent < 100)
                 {
                     imageFailedPercent = "0";
                 }
@@ -437,7 +437,7 @@ namespace BridaVan.Quarivan.Client.Phone.Speaking.Tests
                 {
                     imageFailedPercent = "";
                 }
-                imageFailedPercent += Convert.ToInt16(p2).ToString();
+                imageFailedPercent += Convert.ToInt16(failedPercent).ToString();
             }
 
 
