@@ -65,7 +65,6 @@ namespace BridaVan.Quarivan.Client.Phone.Reading
                     DownloadReadingStory();
                     return false;
                 });
-                return;
             });
         }
 
@@ -118,7 +117,6 @@ namespace BridaVan.Quarivan.Client.Phone.Reading
                             if (_numberOfParagraphs < 1)
                                 await DisplayAlert(App.Name, _text.UnexpectedError, _text.Okay);
                         }
-                        return;
                     });
                 }
             });

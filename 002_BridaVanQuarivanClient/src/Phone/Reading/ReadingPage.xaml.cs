@@ -473,7 +473,7 @@ namespace BridaVan.Quarivan.Client.Phone.Reading
             // on that same instance.
             _readingService?.Dispose();
 
-            Thread thread = new Thread(new ThreadStart(() =>
+            Thread thread = new Thread(() =>
             {
                 (List<Word> words, List<Illustration> illustrations) = _readingService.Get();
 
@@ -481,7 +481,7 @@ namespace BridaVan.Quarivan.Client.Phone.Reading
                 _pictures = illustrations;
 
                 DisplayStory();
-            }));
+            });
             thread.Start();
         }
     }
