@@ -86,8 +86,8 @@ namespace BridaVan.Quarivan.Client.Tablet.Reading
                 return;
             }
 
-            var english = $"I Speak English";
-            var spanish = $"Yo hablo español";
+            var english = "I Speak English";
+            var spanish = "Yo hablo español";
             var action = await DisplayActionSheet(App.Name, _text.Cancel, null, english, spanish);
 
             if (action == _text.Cancel)
