@@ -57,6 +57,18 @@ namespace Quarivan.Tests
         }
 
         /// <summary>
+        /// After a right answer to the first question, waits until its feedback has ended and the
+        /// second question plays (it starts at 7.5 s), for at most 6 s.
+        /// </summary>
+        static void WaitForTheSecondQuestion(Host phone)
+        {
+            for (var i = 0; i < 60 && !(Player.IsPlaying() && Seconds >= 7.5); i++)
+            {
+                phone.Execute("wait 0.1");
+            }
+        }
+
+        /// <summary>
         /// The first tap asks for the speech permission, as on a new phone; the next one records.
         /// </summary>
         static void Record(Host phone)
@@ -163,7 +175,7 @@ namespace Quarivan.Tests
 
             Record(phone);
             phone.Execute("say hello");
-            phone.Execute("wait 1.2");
+            WaitForTheSecondQuestion(phone);
             Assert.Contains("[page] LessonsPage", phone.Execute("back"));
             phone.Execute("wait 0.3");
             Assert.False(Xamarin.Essentials.DeviceDisplay.KeepScreenOn, "the screen may sleep again");
@@ -183,11 +195,10 @@ namespace Quarivan.Tests
             using var phone = StartTest();
             Record(phone);
             phone.Execute("say hello");
-            phone.Execute("wait 1.2");
+            WaitForTheSecondQuestion(phone);
             Record(phone);
             phone.Execute("say how are you");
-            phone.Execute("wait 1.2");
-            Assert.Contains(EndOfTest, phone.Execute("screen"));
+            Assert.Contains(EndOfTest, Screen.WaitFor(phone, EndOfTest));
 
             Assert.Contains("[page] LessonsPage", phone.Execute("answer No"));
             PickTest(phone);
