@@ -50,10 +50,7 @@ namespace BridaVan.Quarivan.Curricula.Repositories
         {
             try
             {
-                var dbs = new List<SQLiteConnection>
-                {
-                    DBChapter
-                };
+                _ = DBChapter;
             }
             catch (Exception ex)
             {

@@ -62,11 +62,8 @@ namespace BridaVan.Quarivan.Shared.Repositories
         {
             try
             {
-                var dbs = new List<SQLiteConnection>
-                {
-                    DBDownloadRecord,
-                    DBUserSettings
-                };
+                _ = DBDownloadRecord;
+                _ = DBUserSettings;
             }
             catch (Exception ex)
             {
