@@ -205,7 +205,7 @@ namespace BridaVan.Quarivan.Reading
             });
             // Failures from the picture and override saves share filesException with the file
             // download, so only the last one written is rethrown.
-            var WordOverrideTask = Task.Run(() =>
+            var wordOverridesTask = Task.Run(() =>
             {
                 try
                 {
@@ -234,7 +234,7 @@ namespace BridaVan.Quarivan.Reading
                 {
                     wordsTask,
                     picturesTask,
-                    WordOverrideTask,
+                    wordOverridesTask,
                     downloadFiles
                 });
                 // Data errors are checked before the chapter row is saved, so a failed word save
@@ -259,7 +259,7 @@ namespace BridaVan.Quarivan.Reading
                     {
                         wordsTask,
                         picturesTask,
-                        WordOverrideTask,
+                        wordOverridesTask,
                         downloadFiles
                     });
                     _repository.Save(_readingChapter);
