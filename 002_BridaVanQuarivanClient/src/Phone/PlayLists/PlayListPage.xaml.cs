@@ -390,9 +390,9 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists
                 return false;
             }
 
-            var (Words, _) = _readingService.Get();
+            var (words, _) = _readingService.Get();
 
-            _words = Words;
+            _words = words;
 
             if (Device.RuntimePlatform != Device.iOS)
             {
@@ -426,9 +426,9 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists
 
                 Busy = true;
 
-                (List<Word> Words, List<Illustration> Illustrations) = await _readingService.Download(true);
+                (List<Word> words, List<Illustration> illustrations) = await _readingService.Download(true);
 
-                _words = Words;
+                _words = words;
 
                 Busy = false;
 
@@ -470,15 +470,15 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists
 
             new Thread(() =>
             {
-                var (Chapters, DownloadRecords) = _curriculaService.GetChapters(_course);
+                var (chapters, downloadRecords) = _curriculaService.GetChapters(_course);
 
                 // The bound list is changed on the main thread.
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     // Shown even when empty, so a course change never leaves the old course's stories.
-                    DisplayStories(Chapters, DownloadRecords);
+                    DisplayStories(chapters, downloadRecords);
 
-                    if (Chapters.Any())
+                    if (chapters.Any())
                     {
                         Busy = false;
                     }
@@ -497,10 +497,10 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists
                 // this runs, the result belongs to the old course and is dropped below.
                 var course = _course;
 
-                var (Chapters, DownloadRecords) = await _curriculaService.DownloadChapters(course);
+                var (chapters, downloadRecords) = await _curriculaService.DownloadChapters(course);
 
                 // An empty server result leaves any list already shown from local data in place.
-                if (!Chapters.Any())
+                if (!chapters.Any())
                 {
                     Busy = false;
 
@@ -514,7 +514,7 @@ namespace BridaVan.Quarivan.Client.Phone.PlayLists
 
                 Busy = true;
 
-                DisplayStories(Chapters, DownloadRecords);
+                DisplayStories(chapters, downloadRecords);
 
                 Busy = false;
             }
