@@ -220,7 +220,7 @@ namespace Quarivan.Tests
             phone.Execute("set IllustrationPhoneWidthTextBox 0.8");
             phone.Execute("set IllustrationPhoneHeightTextBox 120");
             phone.Execute("tap UpdatePhoneButton");
-            phone.Execute("wait 0.5");
+            Screen.WaitFor(phone, "alert \"Quarivan\" \"Success\"");
             phone.Execute("answer Okay");
             var screen = phone.Execute("screen");
             phone.Execute("tap CloseIllustrationButton");

@@ -256,7 +256,8 @@ namespace Quarivan.Tests
             foreach (var (platform, entry, value) in new[] { ("Tablet", "IllustrationTabletTextBox", "Side"), ("Windows", "IllustrationWindowsWidthTextBox", "300"), ("Mac", "IllustrationMacHeightTextBox", "200") })
             {
                 tablet.Execute($"set {entry} {value}");
-                Assert.Contains("[alert] \"Quarivan\" \"Success\"", tablet.Execute($"tap Update{platform}Button") + tablet.Execute("wait 0.5"));
+                tablet.Execute($"tap Update{platform}Button");
+                Assert.Contains("alert \"Quarivan\" \"Success\"", Screen.WaitFor(tablet, "alert \"Quarivan\" \"Success\""));
                 tablet.Execute("answer Okay");
             }
             tablet.Execute("tap CloseIllustrationButton");
