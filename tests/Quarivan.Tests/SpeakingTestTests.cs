@@ -57,12 +57,12 @@ namespace Quarivan.Tests
         }
 
         /// <summary>
-        /// After a right answer to the first question, waits until its feedback has ended and the
-        /// second question plays (it starts at 7.5 s), for at most 6 s.
+        /// Waits until the answer's feedback has ended and the player plays from the given second
+        /// on (7.5 s: the second question), for at most 6 s.
         /// </summary>
-        static void WaitForTheSecondQuestion(Host phone)
+        static void WaitForPlaybackFrom(Host phone, double seconds)
         {
-            for (var i = 0; i < 60 && !(Player.IsPlaying() && Seconds >= 7.5); i++)
+            for (var i = 0; i < 60 && !(Player.IsPlaying() && Seconds >= seconds); i++)
             {
                 phone.Execute("wait 0.1");
             }
@@ -131,7 +131,7 @@ namespace Quarivan.Tests
             Assert.Contains("TotalCorrectLabel \"1\"", screen);
             Assert.Contains("TotalWrongLabel \"0\"", screen);
             Assert.Contains("Correct_050.png", screen);
-            phone.Execute("wait 1");
+            WaitForPlaybackFrom(phone, 7.5);
             Assert.True(Player.IsPlaying(), "the next question plays");
             Assert.InRange(Seconds, 7.5, 9.0);
         }
@@ -152,8 +152,7 @@ namespace Quarivan.Tests
             Assert.Contains("FailedView", screen);
             Assert.Contains("TotalWrongLabel \"1\"", screen);
             Assert.Contains("Wrong_050.png", screen);
-            phone.Execute("wait 1");
-            screen = phone.Execute("screen");
+            screen = Screen.WaitFor(phone, "PronunciatorImage source BridaVan.Quarivan.Client.Images.marcus.png\n");
             Assert.Contains("PronunciatorImage source BridaVan.Quarivan.Client.Images.marcus.png\n", screen);
             Assert.True(Player.IsPlaying(), "the correct answer plays");
             Assert.InRange(Seconds, 4.0, 6.0);
@@ -161,9 +160,9 @@ namespace Quarivan.Tests
             Assert.Equal(new Guid("b0000000-0000-4000-8000-000000000001"), wrong.QuestionId);
             Assert.Equal("goodbye", wrong.Text);
 
-            phone.Execute("wait 2");
+            WaitForPlaybackFrom(phone, 7.5);
             Assert.InRange(Seconds, 7.5, 9.0);
-            Assert.Contains("marcus.png (transparent)", phone.Execute("screen"));
+            Assert.Contains("marcus.png (transparent)", Screen.WaitFor(phone, "marcus.png (transparent)"));
         }
 
         [Fact]
@@ -175,7 +174,7 @@ namespace Quarivan.Tests
 
             Record(phone);
             phone.Execute("say hello");
-            WaitForTheSecondQuestion(phone);
+            WaitForPlaybackFrom(phone, 7.5);
             Assert.Contains("[page] LessonsPage", phone.Execute("back"));
             phone.Execute("wait 0.3");
             Assert.False(Xamarin.Essentials.DeviceDisplay.KeepScreenOn, "the screen may sleep again");
@@ -195,7 +194,7 @@ namespace Quarivan.Tests
             using var phone = StartTest();
             Record(phone);
             phone.Execute("say hello");
-            WaitForTheSecondQuestion(phone);
+            WaitForPlaybackFrom(phone, 7.5);
             Record(phone);
             phone.Execute("say how are you");
             Assert.Contains(EndOfTest, Screen.WaitFor(phone, EndOfTest));
