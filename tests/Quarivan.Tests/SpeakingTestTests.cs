@@ -57,12 +57,12 @@ namespace Quarivan.Tests
         }
 
         /// <summary>
-        /// Waits until the answer's feedback has ended and the player plays from the given second
-        /// on (7.5 s: the second question), for at most 6 s.
+        /// Waits until the answer's feedback has ended and the second question plays (from 7.5 s),
+        /// for at most 6 s.
         /// </summary>
-        static void WaitForPlaybackFrom(Host phone, double seconds)
+        static void WaitForTheSecondQuestion(Host phone)
         {
-            for (var i = 0; i < 60 && !(Player.IsPlaying() && Seconds >= seconds); i++)
+            for (var i = 0; i < 60 && !(Player.IsPlaying() && Seconds >= 7.5); i++)
             {
                 phone.Execute("wait 0.1");
             }
@@ -131,7 +131,7 @@ namespace Quarivan.Tests
             Assert.Contains("TotalCorrectLabel \"1\"", screen);
             Assert.Contains("TotalWrongLabel \"0\"", screen);
             Assert.Contains("Correct_050.png", screen);
-            WaitForPlaybackFrom(phone, 7.5);
+            WaitForTheSecondQuestion(phone);
             Assert.True(Player.IsPlaying(), "the next question plays");
             Assert.InRange(Seconds, 7.5, 9.0);
         }
@@ -160,7 +160,7 @@ namespace Quarivan.Tests
             Assert.Equal(new Guid("b0000000-0000-4000-8000-000000000001"), wrong.QuestionId);
             Assert.Equal("goodbye", wrong.Text);
 
-            WaitForPlaybackFrom(phone, 7.5);
+            WaitForTheSecondQuestion(phone);
             Assert.InRange(Seconds, 7.5, 9.0);
             Assert.Contains("marcus.png (transparent)", Screen.WaitFor(phone, "marcus.png (transparent)"));
         }
@@ -174,7 +174,7 @@ namespace Quarivan.Tests
 
             Record(phone);
             phone.Execute("say hello");
-            WaitForPlaybackFrom(phone, 7.5);
+            WaitForTheSecondQuestion(phone);
             Assert.Contains("[page] LessonsPage", phone.Execute("back"));
             phone.Execute("wait 0.3");
             Assert.False(Xamarin.Essentials.DeviceDisplay.KeepScreenOn, "the screen may sleep again");
@@ -194,7 +194,7 @@ namespace Quarivan.Tests
             using var phone = StartTest();
             Record(phone);
             phone.Execute("say hello");
-            WaitForPlaybackFrom(phone, 7.5);
+            WaitForTheSecondQuestion(phone);
             Record(phone);
             phone.Execute("say how are you");
             Assert.Contains(EndOfTest, Screen.WaitFor(phone, EndOfTest));
